@@ -1,0 +1,38 @@
+using System;
+
+namespace MelveVo.Plugin.Misc.ITRechtKanzleiLegalTexts;
+
+public static class PluginLog
+{
+    /// <summary>
+    /// Gets the release version of the plugin
+    /// </summary>
+    public const int ReleaseVersion = 100;
+
+    /// <summary>
+    /// Gets the system name of the plugin
+    /// </summary>
+    public static string SystemName => MelveVo.Plugin.Misc.ITRechtKanzleiLegalTexts.Domain.Constants.PluginSystemName;
+
+    /// <summary>
+    /// Gets the support system name of the plugin
+    /// </summary>
+    public static string SystemName2 => MelveVo.Plugin.Misc.ITRechtKanzleiLegalTexts.Domain.Constants.PluginSupportSystemName;
+
+    /// <summary>
+    /// Gets the support-all system name of the plugin
+    /// </summary>
+    public static string SystemName2All => MelveVo.Plugin.Misc.ITRechtKanzleiLegalTexts.Domain.Constants.PluginSupportAllSystemName;
+
+    /// <summary>
+    /// Gets the translator system name of the plugin
+    /// </summary>
+    public static string SystemName3 => MelveVo.Plugin.Misc.ITRechtKanzleiLegalTexts.Domain.Constants.PluginSupportTranslator;
+
+    public static string Folder => MelveVo.Plugin.Misc.ITRechtKanzleiLegalTexts.Domain.Constants.PluginFolder;
+
+    /// <summary>
+    /// Gets the release date of the plugin for its nopCommerce version
+    /// </summary>
+    public static DateTime NopCommerceReleaseDate => new DateTime(year: 2026, month: 10, day: 27);
+}
