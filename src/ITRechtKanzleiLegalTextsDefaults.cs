@@ -23,6 +23,13 @@ public static class ITRechtKanzleiLegalTextsDefaults
     /// <summary>Relative path of the PDF route</summary>
     public const string PdfPath = "itrechtkanzlei/legaltexts/pdf";
 
+    /// <summary>Route that downloads the stored PDFs (the PDF link of the topic page)</summary>
+    public const string DownloadRouteName = PdfRouteName;
+
+    /// <summary>Path of the PDF route for a text type and language, below the store URL</summary>
+    public static string LegalPageUrl(string typeName, string languageCode) =>
+        $"/{PdfPath}/{Uri.EscapeDataString(typeName ?? string.Empty)}/{Uri.EscapeDataString(languageCode ?? string.Empty)}";
+
     #endregion
 
     #region Schedule task
@@ -146,6 +153,21 @@ public static class ITRechtKanzleiLegalTextsDefaults
     /// HTML attribute that marks the hidden Search card of the log page
     /// </summary>
     public const string HideLogSearchBlockAttribute = "FNSITRechtKanzleiPage.HideLogSearchBlock";
+
+    /// <summary>Connection test: credentials and version check</summary>
+    public const string TEST_ACTION_CHECK_CREDENTIALS = Api.LtiDefaults.ActionGetVersion;
+
+    /// <summary>Connection test: account list</summary>
+    public const string TEST_ACTION_WRITE_CHECKLIST_ITEM = Api.LtiDefaults.ActionGetAccountList;
+
+    /// <summary>Connection test: push of a sample text</summary>
+    public const string TEST_ACTION_PUSH = Api.LtiDefaults.ActionPush;
+
+    /// <summary>Log filter value of all stores and all text types</summary>
+    public const string FILTER_ALL = "0";
+
+    /// <summary>Log filter value of all results</summary>
+    public const string FILTER_ALL_RESULTS = "-1";
 
     #endregion
 

@@ -7,39 +7,28 @@ using MelveVo.Plugin.Misc.ITRechtKanzleiLegalTexts.Services;
 using Nop.Core;
 using Nop.Core.Domain.Cms;
 using Nop.Core.Domain.Common;
-using Nop.Core.Domain.Customers;
 using Nop.Core.Domain.Messages;
 using Nop.Core.Domain.Orders;
 using Nop.Core.Domain.ScheduleTasks;
 using Nop.Core.Domain.Topics;
 using Nop.Core.Infrastructure;
 using Nop.Data;
-using Nop.Services.Attributes;
-using Nop.Services.Common;
 using Nop.Services.Configuration;
-using Nop.Services.Catalog;
 using Nop.Services.Cms;
 using Nop.Services.Events;
 using Nop.Services.Helpers;
 using Nop.Services.Localization;
 using Nop.Services.Logging;
 using Nop.Services.Messages;
-using Nop.Services.Orders;
 using Nop.Services.Plugins;
 using Nop.Services.ScheduleTasks;
 using Nop.Services.Security;
 using Nop.Services.Topics;
-using Nop.Services.Directory;
 using Nop.Web.Framework.Infrastructure;
 using Nop.Services.Media;
-using Nop.Services.Customers;
 using Nop.Services.Stores;
-using Nop.Services.Shipping;
-using Nop.Services.Payments;
-using Nop.Services.Tax;
 using Microsoft.Extensions.DependencyInjection;
 using Nop.Core.Caching;
-using Nop.Services.Discounts;
 using System.Linq.Expressions;
 
 namespace MelveVo.Plugin.Misc.ITRechtKanzleiLegalTexts;
@@ -137,8 +126,8 @@ public class ITRechtKanzleiLegalTextsPlugin : BasePlugin, IMiscPlugin, IWidgetPl
             ApiToken = ITRechtKanzleiLegalTextsDefaults.GenerateToken(),
             RequireHttps = true,
             AllowedPdfHosts = "*.itrecht-kanzlei.de, *.itrecht-kanzlei-dr-buecker.biz",
-            TermsTopicId = GetId("common-terms-of-service"),
-            PrivacyTopicId = GetId("privacypolicy"),
+            TermsTopicId = GetId(ITRechtKanzleiLegalTextsDefaults.TermsTopicSystemName),
+            PrivacyTopicId = GetId(ITRechtKanzleiLegalTextsDefaults.PrivacyTopicSystemName),
             WithdrawalTopicId = 0,
             ImprintTopicId = 0,
             UpdateTopicTitle = true,
@@ -161,14 +150,14 @@ public class ITRechtKanzleiLegalTextsPlugin : BasePlugin, IMiscPlugin, IWidgetPl
             await _settingService.SaveSettingAsync(_widgetSettings);
         }
 
-        var scheduleTask = await _scheduleTaskService.GetTaskByTypeAsync(LegalTextScheduleTasksDefaults.SyncLegalTextsType);
+        var scheduleTask = await _scheduleTaskService.GetTaskByTypeAsync(ITRechtKanzleiLegalTextsDefaults.TaskType);
         if (scheduleTask == null)
         {
             await _scheduleTaskService.InsertTaskAsync(new ScheduleTask
             {
-                Name = LegalTextScheduleTasksDefaults.SyncLegalTextsName,
-                Seconds = 24 * 60 * 60,
-                Type = LegalTextScheduleTasksDefaults.SyncLegalTextsType,
+                Name = ITRechtKanzleiLegalTextsDefaults.TaskName,
+                Seconds = ITRechtKanzleiLegalTextsDefaults.TaskSeconds,
+                Type = ITRechtKanzleiLegalTextsDefaults.TaskType,
                 Enabled = true,
                 StopOnError = false
             });
@@ -210,7 +199,7 @@ public class ITRechtKanzleiLegalTextsPlugin : BasePlugin, IMiscPlugin, IWidgetPl
         //locales
         await InstallLocaleResources.UnInstallAsync(PluginLog.SystemName);
 
-        var scheduleTask = await _scheduleTaskService.GetTaskByTypeAsync(LegalTextScheduleTasksDefaults.SyncLegalTextsType);
+        var scheduleTask = await _scheduleTaskService.GetTaskByTypeAsync(ITRechtKanzleiLegalTextsDefaults.TaskType);
         if (scheduleTask != null)
             await _scheduleTaskService.DeleteTaskAsync(scheduleTask);
 

@@ -118,15 +118,15 @@ public class MessageEventConsumer :
             }
 
             //the HTML tokens
-            eventMessage.Tokens.Add(new Token(ITRechtKanzleiLegalTextsDefaults.TokenKey("AGB"), HtmlOf(LegalTextType.Terms, texts), true));
-            eventMessage.Tokens.Add(new Token(ITRechtKanzleiLegalTextsDefaults.TokenKey("Withdrawal"), HtmlOf(LegalTextType.Withdrawal, texts), true));
-            eventMessage.Tokens.Add(new Token(ITRechtKanzleiLegalTextsDefaults.TokenKey("DataProtection"), HtmlOf(LegalTextType.Privacy, texts), true));
-            eventMessage.Tokens.Add(new Token(ITRechtKanzleiLegalTextsDefaults.TokenKey("Impressum"), HtmlOf(LegalTextType.Imprint, texts), true));
+            eventMessage.Tokens.Add(new Token(ITRechtKanzleiLegalTextsDefaults.TokenKey(ITRechtKanzleiLegalTextsDefaults.TermsHtmlToken), HtmlOf(LegalTextType.Terms, texts), true));
+            eventMessage.Tokens.Add(new Token(ITRechtKanzleiLegalTextsDefaults.TokenKey(ITRechtKanzleiLegalTextsDefaults.WithdrawalHtmlToken), HtmlOf(LegalTextType.Withdrawal, texts), true));
+            eventMessage.Tokens.Add(new Token(ITRechtKanzleiLegalTextsDefaults.TokenKey(ITRechtKanzleiLegalTextsDefaults.PrivacyHtmlToken), HtmlOf(LegalTextType.Privacy, texts), true));
+            eventMessage.Tokens.Add(new Token(ITRechtKanzleiLegalTextsDefaults.TokenKey(ITRechtKanzleiLegalTextsDefaults.ImprintHtmlToken), HtmlOf(LegalTextType.Imprint, texts), true));
 
             //the legal page URL tokens (empty when no PDF is published)
-            eventMessage.Tokens.Add(new Token(ITRechtKanzleiLegalTextsDefaults.TokenKey("AGBUrl"), UrlOf(store, texts[LegalTextType.Terms].Text, texts[LegalTextType.Terms].Language)));
-            eventMessage.Tokens.Add(new Token(ITRechtKanzleiLegalTextsDefaults.TokenKey("WithdrawalUrl"), UrlOf(store, texts[LegalTextType.Withdrawal].Text, texts[LegalTextType.Withdrawal].Language)));
-            eventMessage.Tokens.Add(new Token(ITRechtKanzleiLegalTextsDefaults.TokenKey("PrivacyUrl"), UrlOf(store, texts[LegalTextType.Privacy].Text, texts[LegalTextType.Privacy].Language)));
+            eventMessage.Tokens.Add(new Token(ITRechtKanzleiLegalTextsDefaults.TokenKey(ITRechtKanzleiLegalTextsDefaults.TermsPdfUrlToken), UrlOf(store, texts[LegalTextType.Terms].Text, texts[LegalTextType.Terms].Language)));
+            eventMessage.Tokens.Add(new Token(ITRechtKanzleiLegalTextsDefaults.TokenKey(ITRechtKanzleiLegalTextsDefaults.WithdrawalPdfUrlToken), UrlOf(store, texts[LegalTextType.Withdrawal].Text, texts[LegalTextType.Withdrawal].Language)));
+            eventMessage.Tokens.Add(new Token(ITRechtKanzleiLegalTextsDefaults.TokenKey(ITRechtKanzleiLegalTextsDefaults.PrivacyPdfUrlToken), UrlOf(store, texts[LegalTextType.Privacy].Text, texts[LegalTextType.Privacy].Language)));
 
             //register the order email for the PDF attachment (only when enabled, only the order completed email)
             if (eventMessage.Message.Name == MessageTemplateSystemNames.OrderCompletedCustomerNotification &&
@@ -180,13 +180,13 @@ public class MessageEventConsumer :
     public Task HandleEventAsync(AdditionalTokensAddedEvent eventMessage)
     {
         eventMessage?.AddTokens(
-            ITRechtKanzleiLegalTextsDefaults.TokenKey("AGB"),
-            ITRechtKanzleiLegalTextsDefaults.TokenKey("AGBUrl"),
-            ITRechtKanzleiLegalTextsDefaults.TokenKey("Withdrawal"),
-            ITRechtKanzleiLegalTextsDefaults.TokenKey("WithdrawalUrl"),
-            ITRechtKanzleiLegalTextsDefaults.TokenKey("DataProtection"),
-            ITRechtKanzleiLegalTextsDefaults.TokenKey("PrivacyUrl"),
-            ITRechtKanzleiLegalTextsDefaults.TokenKey("Impressum"));
+            ITRechtKanzleiLegalTextsDefaults.TokenKey(ITRechtKanzleiLegalTextsDefaults.TermsHtmlToken),
+            ITRechtKanzleiLegalTextsDefaults.TokenKey(ITRechtKanzleiLegalTextsDefaults.TermsPdfUrlToken),
+            ITRechtKanzleiLegalTextsDefaults.TokenKey(ITRechtKanzleiLegalTextsDefaults.WithdrawalHtmlToken),
+            ITRechtKanzleiLegalTextsDefaults.TokenKey(ITRechtKanzleiLegalTextsDefaults.WithdrawalPdfUrlToken),
+            ITRechtKanzleiLegalTextsDefaults.TokenKey(ITRechtKanzleiLegalTextsDefaults.PrivacyHtmlToken),
+            ITRechtKanzleiLegalTextsDefaults.TokenKey(ITRechtKanzleiLegalTextsDefaults.PrivacyPdfUrlToken),
+            ITRechtKanzleiLegalTextsDefaults.TokenKey(ITRechtKanzleiLegalTextsDefaults.ImprintHtmlToken));
 
         return Task.CompletedTask;
     }

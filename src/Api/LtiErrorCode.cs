@@ -1,8 +1,10 @@
 namespace MelveVo.Plugin.Misc.ITRechtKanzleiLegalTexts.Api
 {
     /// <summary>
-    /// LtI error codes.
+    /// LtI error codes. The codes of the interface protocol are kept stable so that the IT-Recht
+    /// Kanzlei side parses the same values.
     /// </summary>
+    [System.Diagnostics.CodeAnalysis.SuppressMessage("Design", "CA1008", Justification = "The values are part of the interface protocol.")]
     public enum LtiErrorCode
     {
         /// <summary>No error</summary>
@@ -18,7 +20,7 @@ namespace MelveVo.Plugin.Misc.ITRechtKanzleiLegalTexts.Api
         ModuleInactive = 102,
 
         /// <summary>Invalid API token used</summary>
-        InvalidAuthToken = 103,
+        InvalidAuthToken = 3,
 
         /// <summary>User has no permission for requested account</summary>
         NoAccountPermission = 110,
@@ -30,16 +32,16 @@ namespace MelveVo.Plugin.Misc.ITRechtKanzleiLegalTexts.Api
         MissingAuthToken = 120,
 
         /// <summary>Invalid document title</summary>
-        InvalidDocumentTitle = 200,
+        InvalidDocumentTitle = 18,
 
         /// <summary>Invalid document type</summary>
-        InvalidDocumentType = 201,
+        InvalidDocumentType = 4,
 
         /// <summary>Invalid document country</summary>
-        InvalidDocumentCountry = 202,
+        InvalidDocumentCountry = 17,
 
         /// <summary>Invalid document language</summary>
-        InvalidDocumentLanguage = 203,
+        InvalidDocumentLanguage = 9,
 
         /// <summary>Maximum number of documents</summary>
         MaximumNumberOfDocuments = 210,
@@ -48,7 +50,7 @@ namespace MelveVo.Plugin.Misc.ITRechtKanzleiLegalTexts.Api
         MaximumNumberOfReferenceDocuments = 211,
 
         /// <summary>Invalid document PDF</summary>
-        InvalidDocumentPdf = 220,
+        InvalidDocumentPdf = 7,
 
         /// <summary>PDF size limit reached</summary>
         MaximumDocumentPdfSizeReached = 221,
@@ -63,16 +65,16 @@ namespace MelveVo.Plugin.Misc.ITRechtKanzleiLegalTexts.Api
         FailedDocumentPdfCreation = 232,
 
         /// <summary>Invalid document HTML</summary>
-        InvalidDocumentHtml = 240,
+        InvalidDocumentHtml = 6,
 
         /// <summary>Invalid document text</summary>
-        InvalidDocumentText = 250,
+        InvalidDocumentText = 5,
 
         /// <summary>Invalid filename</summary>
-        InvalidFileName = 260,
+        InvalidFileName = 8,
 
         /// <summary>Invalid action</summary>
-        InvalidAction = 301,
+        InvalidAction = 10,
 
         /// <summary>Version mismatch (customer used outdated plugin version)</summary>
         VersionMismatch = 302,
@@ -80,7 +82,40 @@ namespace MelveVo.Plugin.Misc.ITRechtKanzleiLegalTexts.Api
         /// <summary>Unexpected action result</summary>
         UnexpectedActionResult = 304,
 
+        /// <summary>InvalidApiVersion (code of the interface protocol)</summary>
+        InvalidApiVersion = 1,
+
+        /// <summary>ValidAuthToken (code of the interface protocol)</summary>
+        ValidAuthToken = 2,
+
+        /// <summary>InvalidUserAccountId (code of the interface protocol)</summary>
+        InvalidUserAccountId = 11,
+
+        /// <summary>ParsingError (code of the interface protocol)</summary>
+        ParsingError = 12,
+
+        /// <summary>InvalidDocumentPdfFilenameBaseSuggestion (code of the interface protocol)</summary>
+        InvalidDocumentPdfFilenameBaseSuggestion = 19,
+
+        /// <summary>ShopClosed (code of the interface protocol)</summary>
+        ShopClosed = 20,
+
+        /// <summary>SaveDocumentError (code of the interface protocol)</summary>
+        SaveDocumentError = 50,
+
+        /// <summary>SavePdfError (code of the interface protocol)</summary>
+        SavePdfError = 51,
+
+        /// <summary>ConfigurationIncomplete (code of the interface protocol)</summary>
+        ConfigurationIncomplete = 80,
+
+        /// <summary>ConfigurationDocumentNotFound (code of the interface protocol)</summary>
+        ConfigurationDocumentNotFound = 81,
+
+        /// <summary>ConfigurationLanguageNotSupported (code of the interface protocol)</summary>
+        ConfigurationLanguageNotSupported = 82,
+
         /// <summary>Unknown error</summary>
-        UnknownError = 999
+        UnknownError = 99
     }
 }

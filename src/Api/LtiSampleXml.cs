@@ -46,32 +46,30 @@ public static class LtiSampleXml
     }
 
     public static string BuildSimple(string token, string action, string accountId)
-        => ToString(CreateAuthenticationDoc(token, action, accountId, "1.3"));
+        => ToString(CreateAuthenticationDoc(token, action, accountId, null));
 
     public static string BuildPush(string token, string accountId, string ltiType, string languageCode, string countryCode, byte[] pdf, bool write)
     {
-        var doc = CreateAuthenticationDoc(token, "pushlti", accountId, write ? "write" : "compare");
+        var doc = CreateAuthenticationDoc(token, LtiDefaults.ActionPush, accountId, write ? LtiDefaults.TestModeWrite : LtiDefaults.TestModeDryRun);
         var root = doc.Root!;
-        var now = DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ss.fffZ", System.Globalization.CultureInfo.InvariantCulture);
-        var fileName = $"ltipublik{ltiType}.pdf";
-        var fileId = $"file-01-{ltiType}";
+        var now = DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
+        var title = $"{ltiType} (IT-Recht Kanzlei Test {now} UTC)";
 
-        root.Add(new XElement("lti_type", ltiType));
-        root.Add(new XElement("lti_type_upper", ltiType.ToUpperInvariant()));
-        root.Add(new XElement("lti_control", fileName));
-        root.Add(new XElement("country_code", (countryCode ?? string.Empty).ToUpperInvariant()));
-        root.Add(new XElement("language_code", (languageCode ?? string.Empty).ToLowerInvariant()));
-        root.Add(new XElement("language_code_zip", GetIso6392b(languageCode)));
-        root.Add(new XElement("pub_date_long", $"{now}+02:00"));
-        root.Add(new XElement("pub_date_short", $"{now}Z"));
+        root.Add(new XElement(LtiDefaults.RechtstextType, ltiType.ToLowerInvariant()));
+        root.Add(new XElement(LtiDefaults.RechtstextTypeUcase, ltiType.ToUpperInvariant()));
+        root.Add(new XElement(LtiDefaults.RechtstextTitle, title));
+        root.Add(new XElement(LtiDefaults.RechtstextCountry, (countryCode ?? string.Empty).ToUpperInvariant()));
+        root.Add(new XElement(LtiDefaults.RechtstextLanguage, (languageCode ?? string.Empty).ToLowerInvariant()));
+        root.Add(new XElement(LtiDefaults.RechtstextLanguageIso6392b, GetIso6392b(languageCode)));
+        root.Add(new XElement(LtiDefaults.RechtstextText, title));
+        root.Add(new XElement(LtiDefaults.RechtstextHtml, $"<h1>{System.Net.WebUtility.HtmlEncode(title)}</h1>"));
 
         if (pdf is { Length: > 0 })
         {
-            root.Add(new XElement("file_id", fileId));
-            root.Add(new XElement("file_name", $"{fileId}.pdf"));
-            root.Add(new XElement("file_format", fileId));
-            root.Add(new XElement("file_data", Convert.ToBase64String(pdf)));
-            root.Add(new XElement("file_md5_checksum", Convert.ToHexString(MD5.HashData(pdf)).ToLowerInvariant()));
+            root.Add(new XElement(LtiDefaults.RechtstextPdfFilenamebaseSuggestion, ltiType));
+            root.Add(new XElement(LtiDefaults.RechtstextPdfLocalizedFilenamebaseSuggestion, ltiType));
+            root.Add(new XElement(LtiDefaults.RechtstextPdf, Convert.ToBase64String(pdf)));
+            root.Add(new XElement(LtiDefaults.RechtstextPdfMd5Hash, Convert.ToHexString(MD5.HashData(pdf)).ToLowerInvariant()));
         }
 
         return ToString(doc);
@@ -79,13 +77,13 @@ public static class LtiSampleXml
 
     private static XDocument CreateAuthenticationDoc(string token, string action, string accountId, string mode)
     {
-        var root = new XElement("request",
-            new XElement("interface_version", "1.0"),
-            new XElement("token", token ?? string.Empty),
-            new XElement("account_id", accountId ?? string.Empty),
-            new XElement("action", action));
+        var root = new XElement(LtiDefaults.RootElement,
+            new XElement(LtiDefaults.ApiVersion, LtiDefaults.SampleApiVersion),
+            new XElement(LtiDefaults.UserAuthToken, token ?? string.Empty),
+            new XElement(LtiDefaults.UserAccountId, accountId ?? string.Empty),
+            new XElement(LtiDefaults.Action, action));
         if (!string.IsNullOrEmpty(mode))
-            root.Add(new XElement("mode", mode));
+            root.Add(new XElement(LtiDefaults.MelveVoTestMode, mode));
 
         return new XDocument(new XDeclaration("1.0", "UTF-8", null), root);
     }

@@ -41,7 +41,7 @@ namespace MelveVo.Plugin.Misc.ITRechtKanzleiLegalTexts.Api
         public static LtiRequest Parse(string xml)
         {
             if (string.IsNullOrWhiteSpace(xml))
-                throw new LtiException(LtiErrorCode.ParsingError, "", null);
+                throw new LtiException(LtiErrorCode.ParsingError, LtiMessages.NoXml, null);
 
             XDocument document;
             try
@@ -50,49 +50,49 @@ namespace MelveVo.Plugin.Misc.ITRechtKanzleiLegalTexts.Api
             }
             catch (Exception ex)
             {
-                throw new LtiException(LtiErrorCode.ParsingError, "", ex);
+                throw new LtiException(LtiErrorCode.ParsingError, LtiMessages.ParsingError, ex);
             }
 
             var root = document.Root;
-            if (root == null || !string.Equals(root.Name.LocalName, "", StringComparison.Ordinal))
-                throw new LtiException(LtiErrorCode.ParsingError, "", null);
+            if (root == null || !string.Equals(root.Name.LocalName, LtiDefaults.RootElement, StringComparison.Ordinal))
+                throw new LtiException(LtiErrorCode.ParsingError, LtiMessages.InvalidRoot, null);
 
-            var userName = GetTrimmedValue(root, "");
-            var password = GetValue(root, "");
+            var userName = GetTrimmedValue(root, LtiDefaults.UserUsername);
+            var password = GetValue(root, LtiDefaults.UserPassword);
 
             var request = new LtiRequest
             {
-                ApiVersion = GetTrimmedValue(root, ""),
-                Token = GetTrimmedValue(root, "")
+                ApiVersion = GetTrimmedValue(root, LtiDefaults.ApiVersion),
+                Token = GetTrimmedValue(root, LtiDefaults.UserAuthToken)
             };
             request.HasUserPass = !string.IsNullOrEmpty(userName) && !string.IsNullOrEmpty(password);
-            request.Action = GetTrimmedValue(root, "")?.ToLowerInvariant();
-            request.AccountId = GetTrimmedValue(root, "");
+            request.Action = GetTrimmedValue(root, LtiDefaults.Action)?.ToLowerInvariant();
+            request.AccountId = GetTrimmedValue(root, LtiDefaults.UserAccountId);
 
-            var mode = GetTrimmedValue(root, "")?.ToLowerInvariant();
-            if (mode == "")
-                request.TestMode = "";
+            var mode = GetTrimmedValue(root, LtiDefaults.MelveVoTestMode)?.ToLowerInvariant();
+            if (mode == LtiDefaults.TestModeWrite)
+                request.TestMode = LtiDefaults.TestModeWrite;
             else if (string.IsNullOrEmpty(mode))
                 request.TestMode = null;
             else
-                request.TestMode = "";
+                request.TestMode = LtiDefaults.TestModeDryRun;
 
             request.Push = new LtiPushData
             {
-                Type = GetTrimmedValue(root, ""),
-                TypeUcase = GetTrimmedValue(root, ""),
-                Title = GetTrimmedValue(root, ""),
-                Country = GetTrimmedValue(root, ""),
-                Language = GetTrimmedValue(root, ""),
-                LanguageIso6392b = GetTrimmedValue(root, ""),
-                PdfFilenameBaseSuggestion = GetTrimmedValue(root, ""),
-                PdfFilenameSuggestion = GetTrimmedValue(root, ""),
-                PdfLocalizedFilenameBaseSuggestion = GetTrimmedValue(root, ""),
-                PdfUrl = GetTrimmedValue(root, ""),
-                Pdf = GetValue(root, ""),
-                PdfMd5Hash = GetTrimmedValue(root, ""),
-                Text = GetValue(root, ""),
-                Html = GetValue(root, "")
+                Type = GetTrimmedValue(root, LtiDefaults.RechtstextType),
+                TypeUcase = GetTrimmedValue(root, LtiDefaults.RechtstextTypeUcase),
+                Title = GetTrimmedValue(root, LtiDefaults.RechtstextTitle),
+                Country = GetTrimmedValue(root, LtiDefaults.RechtstextCountry),
+                Language = GetTrimmedValue(root, LtiDefaults.RechtstextLanguage),
+                LanguageIso6392b = GetTrimmedValue(root, LtiDefaults.RechtstextLanguageIso6392b),
+                PdfFilenameBaseSuggestion = GetTrimmedValue(root, LtiDefaults.RechtstextPdfFilenamebaseSuggestion),
+                PdfFilenameSuggestion = GetTrimmedValue(root, LtiDefaults.RechtstextPdfFilenameSuggestion),
+                PdfLocalizedFilenameBaseSuggestion = GetTrimmedValue(root, LtiDefaults.RechtstextPdfLocalizedFilenamebaseSuggestion),
+                PdfUrl = GetTrimmedValue(root, LtiDefaults.RechtstextPdfUrl),
+                Pdf = GetValue(root, LtiDefaults.RechtstextPdf),
+                PdfMd5Hash = GetTrimmedValue(root, LtiDefaults.RechtstextPdfMd5Hash),
+                Text = GetValue(root, LtiDefaults.RechtstextText),
+                Html = GetValue(root, LtiDefaults.RechtstextHtml)
             };
             return request;
         }
@@ -110,31 +110,31 @@ namespace MelveVo.Plugin.Misc.ITRechtKanzleiLegalTexts.Api
                 {
                     var elements = root.DescendantsAndSelf().ToList();
 
-                    foreach (var element in elements.Where(element => !element.HasElements && (element.Name.LocalName == "" || element.Name.LocalName == "")))
+                    foreach (var element in elements.Where(element => !element.HasElements && (element.Name.LocalName == LtiDefaults.UserAuthToken || element.Name.LocalName == LtiDefaults.UserPassword)))
                     {
                         if (!string.IsNullOrEmpty(element.Value))
                             element.Value = "";
                     }
 
-                    foreach (var element in elements.Where(element => element.HasElements && (element.Name.LocalName == "" || element.Name.LocalName == "")))
+                    foreach (var element in elements.Where(element => element.HasElements && (element.Name.LocalName == LtiDefaults.UserAuthToken || element.Name.LocalName == LtiDefaults.UserPassword)))
                     {
                         element.ReplaceNodes("");
                     }
 
-                    foreach (var element in elements.Where(element => element.Name.LocalName == ""))
+                    foreach (var element in elements.Where(element => element.Name.LocalName == LtiDefaults.RechtstextPdf))
                     {
                         if (!string.IsNullOrEmpty(element.Value))
                             element.Value = "" + element.Value.Length + "";
                     }
 
-                    foreach (var element in elements.Where(element => element.Name.LocalName == "" || element.Name.LocalName == ""))
+                    foreach (var element in elements.Where(element => element.Name.LocalName == LtiDefaults.RechtstextText || element.Name.LocalName == LtiDefaults.RechtstextHtml))
                     {
                         var value = element.Value ?? string.Empty;
                         if (value.Length > maxTextLength)
                             element.Value = value.Substring(0, maxTextLength) + "" + value.Length + "";
                     }
 
-                    foreach (var attribute in elements.SelectMany(element => element.Attributes()).Where(attribute => attribute.Name.LocalName == "" || attribute.Name.LocalName == ""))
+                    foreach (var attribute in elements.SelectMany(element => element.Attributes()).Where(attribute => attribute.Name.LocalName == LtiDefaults.UserAuthToken || attribute.Name.LocalName == LtiDefaults.UserPassword))
                     {
                         attribute.Value = "";
                     }

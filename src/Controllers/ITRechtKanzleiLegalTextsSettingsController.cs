@@ -82,7 +82,7 @@ public class ITRechtKanzleiLegalTextsSettingsController : BaseAdminController
 
         await ShowLicenseErrorIfNeededAsync();
 
-        return View(ITRechtKanzleiLegalTextsDefaults.GetViewPath("Configure.cshtml"), model);
+        return View(ITRechtKanzleiLegalTextsDefaults.GetViewPath("Configure"), model);
     }
 
     [HttpPost, ActionName("Configure")]
@@ -185,12 +185,12 @@ public class ITRechtKanzleiLegalTextsSettingsController : BaseAdminController
             }
 
             var action = (testAction ?? string.Empty).Trim().ToLowerInvariant();
-            if (action != "status" && action != "hashcheck")
-                action = "all";
+            if (action != ITRechtKanzleiLegalTextsDefaults.TEST_ACTION_WRITE_CHECKLIST_ITEM && action != ITRechtKanzleiLegalTextsDefaults.TEST_ACTION_PUSH)
+                action = ITRechtKanzleiLegalTextsDefaults.TEST_ACTION_CHECK_CREDENTIALS;
 
             var type = Enum.IsDefined(typeof(Domain.LegalTextType), typeId)
                 ? (Domain.LegalTextType)typeId
-                : Domain.LegalTextType.AGBtxt;
+                : Domain.LegalTextType.Terms;
 
             var (_, store) = await GetActiveStoreScopeConfigurationAsync();
             var (success, errorCode, message, response) = await _selfTestService.SendAsync(store, action, type, languageId, write);
@@ -272,7 +272,7 @@ public class ITRechtKanzleiLegalTextsSettingsController : BaseAdminController
             }
         }
         else
-            _notificationService.SuccessNotification(PluginResourcePrefix + "LicenseChanged");
+            _notificationService.SuccessNotification(await LocalizeAsync("LicenseChanged"));
 
         return RedirectToConfiguration();
     }

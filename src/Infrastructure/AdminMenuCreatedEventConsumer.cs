@@ -20,12 +20,20 @@ public class AdminMenuCreatedEventConsumer : IConsumer<AdminMenuCreatedEvent>
         _permissionService = permissionService;
     }
 
+    /// <summary>
+    /// URL of an admin page of the plugin
+    /// </summary>
+    private string GetRouteUrl(string actionName, string controllerName = "AdminITRechtKanzleiLegalTexts")
+    {
+        return $"/Admin/{controllerName}/{actionName}";
+    }
+
     public async Task HandleEventAsync(AdminMenuCreatedEvent eventMessage)
     {
         if (eventMessage.RootMenuItem is null)
             return;
 
-        if (!await _permissionService.AuthorizeAsync(MelveVo.Plugin.Misc.ITRechtKanzleiLegalTexts.LegalTexts.AdminArea))
+        if (!await _permissionService.AuthorizeAsync(StandardPermission.Configuration.MANAGE_SETTINGS))
             return;
 
         const string pluginMenuSystemName = "IT-Recht-Kanzlei-LegalTexts";
@@ -78,7 +86,7 @@ public class AdminMenuCreatedEventConsumer : IConsumer<AdminMenuCreatedEvent>
         pluginMenuItem.ChildNodes.Add(new AdminMenuItem
         {
             Title = await _localizationService.GetResourceAsync("Plugins.MelveVo.ITRechtKanzleiLegalTexts.Admin.Menu.Log"),
-            Url = this.GetRouteUrl(nameof(AdminITRechtKanzleiLegalTextsController.Log)),
+            Url = this.GetRouteUrl(nameof(ITRechtKanzleiLegalTextsLogController.List), "ITRechtKanzleiLegalTextsLog"),
             Visible = true,
             SystemName = $"{pluginMenuSystemName}-Log",
             IconClass = "far fa-dot-circle",

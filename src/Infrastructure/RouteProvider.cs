@@ -2,7 +2,6 @@ using MelveVo.Plugin.Misc.ITRechtKanzleiLegalTexts.Controllers;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Routing;
 using Nop.Web.Framework.Mvc.Routing;
-using Nop.Web.Infrastructure;
 
 namespace MelveVo.Plugin.Misc.ITRechtKanzleiLegalTexts.Infrastructure;
 
@@ -10,12 +9,12 @@ public class RouteProvider : BaseRouteProvider, IRouteProvider
 {
     public void RegisterRoutes(IEndpointRouteBuilder endpointRouteBuilder)
     {
-        endpointRouteBuilder.MapControllerRoute(Constants.Routes.PdfDownloadRouteName,
-            "LegalTexts/Pdf/{filename}",
-            new { controller = Constants.Controllers.PublicController, action = nameof(PublicITRechtKanzleiLegalTextsController.Download) });
-        endpointRouteBuilder.MapControllerRoute(Constants.Routes.Api,
-            "LegalTexts/Api",
-            new { controller = Constants.Controllers.ApiController, action = nameof(ApiITRechtKanzleiLegalTextsController.Index) });
+        endpointRouteBuilder.MapControllerRoute(ITRechtKanzleiLegalTextsDefaults.PdfRouteName,
+            ITRechtKanzleiLegalTextsDefaults.PdfPath + "/{type}/{languageCode}",
+            new { controller = "ITRechtKanzleiLegalTextsPublic", action = nameof(ITRechtKanzleiLegalTextsPublicController.Pdf) });
+        endpointRouteBuilder.MapControllerRoute(ITRechtKanzleiLegalTextsDefaults.ApiRouteName,
+            ITRechtKanzleiLegalTextsDefaults.ApiPath,
+            new { controller = "ApiITRechtKanzleiLegalTexts", action = nameof(ApiITRechtKanzleiLegalTextsController.Index) });
     }
 
     public int Priority => 0;

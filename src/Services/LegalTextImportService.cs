@@ -39,6 +39,7 @@ namespace MelveVo.Plugin.Misc.ITRechtKanzleiLegalTexts.Services
         private readonly ITopicTemplateService _topicTemplateService;
         private readonly IUrlRecordService _urlRecordService;
         private readonly LegalTextsPdfService _pdfService;
+        private readonly LegalTextsHttpClient _httpClient;
 
         #endregion
 
@@ -59,6 +60,7 @@ namespace MelveVo.Plugin.Misc.ITRechtKanzleiLegalTexts.Services
         /// <param name="topicTemplateService">Der Themen-Vorlagen-Service.</param>
         /// <param name="urlRecordService">Der URL-Record-Service.</param>
         /// <param name="pdfService">Der PDF-Service.</param>
+        /// <param name="httpClient">Der HTTP-Client für PDF-Downloads.</param>
         public LegalTextImportService(ZENDATRALogger zendatraLogger,
             ILanguageService languageService,
             ILegalTextLogService logService,
@@ -70,7 +72,8 @@ namespace MelveVo.Plugin.Misc.ITRechtKanzleiLegalTexts.Services
             ITopicService topicService,
             ITopicTemplateService topicTemplateService,
             IUrlRecordService urlRecordService,
-            LegalTextsPdfService pdfService)
+            LegalTextsPdfService pdfService,
+            LegalTextsHttpClient httpClient)
         {
             _zendatraLogger = zendatraLogger;
             _languageService = languageService;
@@ -84,6 +87,7 @@ namespace MelveVo.Plugin.Misc.ITRechtKanzleiLegalTexts.Services
             _topicTemplateService = topicTemplateService;
             _urlRecordService = urlRecordService;
             _pdfService = pdfService;
+            _httpClient = httpClient;
         }
 
         #endregion
@@ -350,7 +354,7 @@ namespace MelveVo.Plugin.Misc.ITRechtKanzleiLegalTexts.Services
         /// <param name="historyId">Die Id des wiederherzustellenden Historieneintrags.</param>
         /// <param name="ipAddress">Die anfordernde IP.</param>
         /// <returns>Resultat (Erfolg) und Log-Text.</returns>
-        public virtual async Task<(bool Success, string Text)> RestoreAsync(int historyId, string ipAddress)
+        public virtual async Task<(bool Success, string Message)> RestoreAsync(int historyId, string ipAddress)
         {
             LegalTextHistory history = await _legalTextService.GetHistoryByIdAsync(historyId);
             if (history == null)

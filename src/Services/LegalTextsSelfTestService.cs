@@ -10,7 +10,7 @@ namespace MelveVo.Plugin.Misc.ITRechtKanzleiLegalTexts.Services;
 
 /// <summary>
 /// Builds and executes single XML requests against the plugin's own push endpoint for the connection test
-/// (list / get / update one type, with a sample PDF for non-imprint types).
+/// (getversion / getaccountlist / push of one type, with a sample PDF for non-imprint types).
 /// </summary>
 public class LegalTextsSelfTestService
 {
@@ -23,7 +23,7 @@ public class LegalTextsSelfTestService
     /// <summary>HTTP client used to send the request to the plugin's own endpoint.</summary>
     private readonly LegalTextsHttpClient _httpClient;
 
-    /// <summary>Service generating the sample PDF attached to update requests.</summary>
+    /// <summary>Service generating the sample PDF attached to push requests.</summary>
     private readonly LegalTextsPdfService _pdfService;
 
     /// <summary>
@@ -50,17 +50,17 @@ public class LegalTextsSelfTestService
     /// <returns>The endpoint URL with a trimmed trailing slash.</returns>
     public static string GetEndpointUrl(Store store)
     {
-        return (store?.Url ?? string.Empty).TrimEnd('/') + "/legal-texts/push-endpoint";
+        return (store?.Url ?? string.Empty).TrimEnd('/') + "/" + ITRechtKanzleiLegalTextsDefaults.ApiPath;
     }
 
     /// <summary>
     /// Builds the sample request context and issues one request against the own push endpoint.
     /// </summary>
     /// <param name="store">Current store (provides the endpoint URL and the store id).</param>
-    /// <param name="action">Test action: <c>get</c>, <c>list</c> or <c>update</c>.</param>
-    /// <param name="type">Document type used for <c>update</c>.</param>
+    /// <param name="action">Test action: <c>getversion</c>, <c>getaccountlist</c> or <c>push</c>.</param>
+    /// <param name="type">Document type used for <c>push</c>.</param>
     /// <param name="languageId">nopCommerce language whose code labels the sample metadata.</param>
-    /// <param name="write">Write flag passed on to the sample <c>update</c> request.</param>
+    /// <param name="write">Write flag passed on to the sample <c>push</c> request.</param>
     /// <returns>The success flag and code reported by the endpoint (null/0 on failure), a message and the raw response body.</returns>
     public virtual async Task<(bool? Success, int Code, string Message, string ResponseBody)> SendAsync(
         Store store,
@@ -86,8 +86,8 @@ public class LegalTextsSelfTestService
 
         string requestBody;
 
-        // Update requests carry the full sample metadata
-        if (action == "update")
+        // Push requests carry the full sample metadata
+        if (action == LtiDefaults.ActionPush)
         {
             // The sample metadata uses one of the plugin's supported languages
             var language = await _languageService.GetLanguageByIdAsync(languageId)

@@ -235,14 +235,14 @@ namespace MelveVo.Plugin.Misc.ITRechtKanzleiLegalTexts.Services
                     case null:
                     case "":
                         throw new LtiException(LtiErrorCode.InvalidAction, "Action is required.");
-                    case "ValidateToken":
-                        logItem.Message = $"Plugin Version: {LtiDefaults.ClientProtocolVersion}, Module Version: {ITRechtKanzleiLegalTextsDefaults.ModuleVersion}";
+                    case LtiDefaults.ActionGetVersion:
+                        logItem.Message = $"Plugin Version: {LtiDefaults.SampleApiVersion}, Module Version: {ITRechtKanzleiLegalTextsDefaults.ModuleVersion}";
                         resp = LtiResponse.Success();
                         break;
-                    case "CheckAccounts":
+                    case LtiDefaults.ActionGetAccountList:
                         resp = await GetAccountsAsync(logItem).ConfigureAwait(false);
                         break;
-                    case "Push":
+                    case LtiDefaults.ActionPush:
                         var imp = await PushAsync(request, logItem).ConfigureAwait(false);
                         resp = imp.Item1;
                         importResult = imp.Item2;
@@ -269,7 +269,7 @@ namespace MelveVo.Plugin.Misc.ITRechtKanzleiLegalTexts.Services
                 }
             }
 
-            var responseXml = resp.ToXml("UTF-8", ITRechtKanzleiLegalTextsDefaults.ModuleVersion);
+            var responseXml = resp.ToXml(NopVersion.FULL_VERSION, ITRechtKanzleiLegalTextsDefaults.ModuleVersion);
             logItem.Success = resp.IsSuccess;
             logItem.ErrorCode = (int)resp.ErrorCode;
             logItem.Result = resp.IsSuccess ? (importResult?.Result ?? LegalTextLogResult.Info) : (resp.ErrorCode == LtiErrorCode.ValidAuthToken ? LegalTextLogResult.Info : LegalTextLogResult.Error);
@@ -346,7 +346,7 @@ namespace MelveVo.Plugin.Misc.ITRechtKanzleiLegalTexts.Services
 
         public virtual async Task<string> RejectAsync(LtiErrorCode errorCode, string message, string ipAddress, int requestBytes, bool writeLog)
         {
-            var responseXml = LtiResponse.Error(errorCode, message).ToXml("UTF-8", ITRechtKanzleiLegalTextsDefaults.ModuleVersion);
+            var responseXml = LtiResponse.Error(errorCode, message).ToXml(NopVersion.FULL_VERSION, ITRechtKanzleiLegalTextsDefaults.ModuleVersion);
             if (!writeLog)
             {
                 return responseXml;
