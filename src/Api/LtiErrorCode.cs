@@ -82,37 +82,37 @@ namespace MelveVo.Plugin.Misc.ITRechtKanzleiLegalTexts.Api
         /// <summary>Unexpected action result</summary>
         UnexpectedActionResult = 304,
 
-        /// <summary>InvalidApiVersion (code of the interface protocol)</summary>
+        /// <summary>Invalid or unsupported API version</summary>
         InvalidApiVersion = 1,
 
-        /// <summary>ValidAuthToken (code of the interface protocol)</summary>
+        /// <summary>Credentials valid (legacy credentials check)</summary>
         ValidAuthToken = 2,
 
-        /// <summary>InvalidUserAccountId (code of the interface protocol)</summary>
+        /// <summary>Invalid or unknown account ID</summary>
         InvalidUserAccountId = 11,
 
-        /// <summary>ParsingError (code of the interface protocol)</summary>
+        /// <summary>The XML cannot be parsed</summary>
         ParsingError = 12,
 
-        /// <summary>InvalidDocumentPdfFilenameBaseSuggestion (code of the interface protocol)</summary>
+        /// <summary>Invalid PDF filename base suggestion</summary>
         InvalidDocumentPdfFilenameBaseSuggestion = 19,
 
-        /// <summary>ShopClosed (code of the interface protocol)</summary>
+        /// <summary>The shop is closed</summary>
         ShopClosed = 20,
 
-        /// <summary>SaveDocumentError (code of the interface protocol)</summary>
+        /// <summary>The document cannot be saved</summary>
         SaveDocumentError = 50,
 
-        /// <summary>SavePdfError (code of the interface protocol)</summary>
+        /// <summary>The PDF cannot be saved</summary>
         SavePdfError = 51,
 
-        /// <summary>ConfigurationIncomplete (code of the interface protocol)</summary>
+        /// <summary>The configuration of the shop is incomplete</summary>
         ConfigurationIncomplete = 80,
 
-        /// <summary>ConfigurationDocumentNotFound (code of the interface protocol)</summary>
+        /// <summary>The page of the document is not found in the shop</summary>
         ConfigurationDocumentNotFound = 81,
 
-        /// <summary>ConfigurationLanguageNotSupported (code of the interface protocol)</summary>
+        /// <summary>The language is not supported by the shop</summary>
         ConfigurationLanguageNotSupported = 82,
 
         /// <summary>Unknown error</summary>

@@ -141,7 +141,7 @@ namespace Nop.Web.Framework.Components
 {
     public abstract class NopViewComponent : ViewComponent
     {
-        public new Task<IViewComponentResult> ViewAsync<TModel>(string viewName, TModel model) =>
+        public Task<IViewComponentResult> ViewAsync<TModel>(string viewName, TModel model) =>
             Task.FromResult<IViewComponentResult>(View(viewName, model));
     }
 }
