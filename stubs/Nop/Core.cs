@@ -41,7 +41,6 @@ namespace Nop.Core
     public static class MimeTypes
     {
         public const string TextPlain = "text/plain";
-        public const string ApplicationPdf = "application/pdf";
     }
 
     /// <summary>Paged list</summary>
@@ -137,10 +136,7 @@ namespace Nop.Core.Infrastructure
         void CreateDirectory(string path);
         string GetFileName(string path);
         string Combine(params string[] paths);
-        bool FileExists(string filePath);
-        void DeleteFile(string filePath);
         Task WriteAllBytesAsync(string filePath, byte[] bytes);
-        Task<string> ReadAllTextAsync(string path, System.Text.Encoding encoding);
     }
 
     public class NopFileProvider : INopFileProvider
@@ -156,10 +152,7 @@ namespace Nop.Core.Infrastructure
         public void CreateDirectory(string path) => Directory.CreateDirectory(path);
         public string GetFileName(string path) => Path.GetFileName(path);
         public string Combine(params string[] paths) => Path.Combine(paths);
-        public bool FileExists(string filePath) => File.Exists(filePath);
-        public void DeleteFile(string filePath) => File.Delete(filePath);
         public Task WriteAllBytesAsync(string filePath, byte[] bytes) => File.WriteAllBytesAsync(filePath, bytes);
-        public Task<string> ReadAllTextAsync(string path, System.Text.Encoding encoding) => File.ReadAllTextAsync(path, encoding);
     }
 
     /// <summary>Startup of a plugin</summary>

@@ -112,7 +112,6 @@ namespace Nop.Core.Domain.ScheduleTasks
         public string Type { get; set; }
         public bool Enabled { get; set; }
         public bool StopOnError { get; set; }
-        public DateTime? LastSuccessUtc { get; set; }
     }
 }
 

@@ -30,9 +30,7 @@ namespace Nop.Services.Plugins
     {
         public string SystemName { get; set; }
         public string FriendlyName { get; set; }
-        public string Group { get; set; }
         public string Version { get; set; }
-        public string Author { get; set; }
         public bool Installed { get; set; }
     }
 

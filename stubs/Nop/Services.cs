@@ -492,7 +492,6 @@ namespace Nop.Services.Topics
     {
         Task<IList<Topic>> GetAllTopicsAsync(int storeId, bool ignoreAcl = false, bool showHidden = false, bool onlyIncludedInTopMenu = false);
         Task<Topic> GetTopicByIdAsync(int topicId);
-        Task<Topic> GetTopicBySystemNameAsync(string systemName, int storeId = 0);
         Task InsertTopicAsync(Topic topic);
         Task UpdateTopicAsync(Topic topic);
     }
@@ -518,9 +517,6 @@ namespace Nop.Services.Topics
         }
 
         public Task<Topic> GetTopicByIdAsync(int topicId) => _repository.GetByIdAsync(topicId);
-
-        public Task<Topic> GetTopicBySystemNameAsync(string systemName, int storeId = 0) =>
-            Task.FromResult(_repository.Table.FirstOrDefault(t => string.Equals(t.SystemName, systemName, StringComparison.OrdinalIgnoreCase)));
 
         public Task InsertTopicAsync(Topic topic) => _repository.InsertAsync(topic);
         public Task UpdateTopicAsync(Topic topic) => _repository.UpdateAsync(topic);
