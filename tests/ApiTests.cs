@@ -73,10 +73,8 @@ public class ApiTests : IClassFixture<HostFactory>
         var form = await _host.Client().PostAsync(HostFactory.ApiPath, HostFactory.Form(("xml", "<request/>")));
         AssertError(XElement.Parse(await form.Content.ReadAsStringAsync()), LtiErrorCode.ParsingError, LtiMessages.InvalidRoot);
 
-        AssertError(await _host.PostAsync(new string(' ', ITRechtKanzleiLegalTextsSettingsMax + 1)), LtiErrorCode.RequestNotAllowed, LtiMessages.RequestTooLarge);
+        AssertError(await _host.PostAsync(new string(' ', MelveVo.Plugin.Misc.ITRechtKanzleiLegalTexts.ITRechtKanzleiLegalTextsDefaults.MaxRequestBytes + 1)), LtiErrorCode.RequestNotAllowed, LtiMessages.RequestTooLarge);
     }
-
-    private const int ITRechtKanzleiLegalTextsSettingsMax = MelveVo.Plugin.Misc.ITRechtKanzleiLegalTexts.ITRechtKanzleiLegalTextsDefaults.MaxRequestBytes;
 
     private Task<T> CallHandlerAsync<T>(string name, params object[] args) => _host.InScope(async sp =>
     {
