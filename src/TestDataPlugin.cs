@@ -89,11 +89,7 @@ public class TestDataPlugin
         var message = await GetLicenseStatusAsync() switch
         {
             LicenseStatus.Registered => null,
-            LicenseStatus.Expired or LicenseStatus.TrialExpired => LtiMessages.LicenceExpired,
-            LicenseStatus.BadSerialNumber or LicenseStatus.BadProof => "The serial number of the plugin is not valid.",
-            LicenseStatus.Development => "The plugin runs with a development licence.",
-            LicenseStatus.ContactToSupport => "Please contact the support of the plugin about its licence.",
-            _ => "The plugin is not registered."
+            _ => LtiMessages.LicenceExpired
         };
         var reason = GetState()?.ElementAtOrDefault(2);
 

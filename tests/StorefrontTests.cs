@@ -33,7 +33,8 @@ public class StorefrontTests : IClassFixture<HostFactory>
     {
         await _host.ImportAsync(HostFactory.Push("agb", "AGB", pdf: _host.SamplePdf("AGB")));
         await _host.ImportAsync(HostFactory.Push("widerruf", "Widerruf", "<p>Widerruf</p>", pdf: _host.SamplePdf("Widerruf")), configure: s => s.WithdrawalTopicId = 0);
-        await _host.ImportAsync(HostFactory.Push("agb", "AGB de", "<p>AGB de</p>", "de", _host.SamplePdf("AGB de")), 2);
+        var termsDe = _host.SamplePdf("AGB de");
+        await _host.ImportAsync(HostFactory.Push("agb", "AGB de", "<p>AGB de</p>", "de", termsDe), 2);
 
         var (merged, mergedPdf) = await QueueEmailAsync(1, TimeSpan.Zero);
         Assert.Equal(2, Pages(mergedPdf));
@@ -42,7 +43,7 @@ public class StorefrontTests : IClassFixture<HostFactory>
         Assert.Equal(attachment.DownloadId, merged.AttachedDownloadId);
 
         var (_, termsOnly) = await QueueEmailAsync(2, TimeSpan.Zero);
-        Assert.Equal(_host.SamplePdf("AGB de"), termsOnly);
+        Assert.Equal(termsDe, termsOnly);
 
         var (late, _) = await QueueEmailAsync(1, TimeSpan.FromMinutes(1));
         Assert.Equal(0, late.AttachedDownloadId);

@@ -63,8 +63,6 @@ public partial class ApiITRechtKanzleiLegalTextsController : Controller
         var requestBytes = Encoding.UTF8.GetByteCount(xml);
         if (requestBytes > ITRechtKanzleiLegalTextsDefaults.MaxRequestBytes)
             response = await _apiService.RejectAsync(LtiErrorCode.RequestNotAllowed, LtiMessages.RequestTooLarge, ipAddress, requestBytes, true);
-        else if (string.IsNullOrWhiteSpace(xml))
-            response = await _apiService.RejectAsync(LtiErrorCode.ParsingError, LtiMessages.NoXml, ipAddress, requestBytes, true);
         else
             response = await _apiService.ProcessAsync(xml, ipAddress, Request.IsHttps, requestBytes);
 

@@ -37,6 +37,7 @@ public class NopStartup : INopStartup
         services.AddScoped<LegalTextsEmailContext>();
         services.AddSingleton<LegalTextsRateLimiter>();
         services.AddScoped<TestDataPlugin>();
+        services.AddSingleton<LicenseServer.LicenseServerClient>();
         services.AddScoped(_ => new ZENDATRALogger(true));
     }
 

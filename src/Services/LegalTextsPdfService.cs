@@ -1,6 +1,4 @@
-using System.Globalization;
 using System.Security.Cryptography;
-using System.Text;
 using MelveVo.Plugin.Misc.ITRechtKanzleiLegalTexts.Domain;
 using Nop.Core.Domain.Media;
 using Nop.Core.Infrastructure;
@@ -56,13 +54,12 @@ public class LegalTextsPdfService
     /// <summary>Stores a PDF as a download named after the file name base</summary>
     public virtual async Task<Download> SavePdfAsync(byte[] pdf, string fileNameBase)
     {
-        var fileName = string.Concat((fileNameBase ?? string.Empty).Select(c => Path.GetInvalidFileNameChars().Contains(c) ? '_' : c)).Trim();
         var download = new Download
         {
             DownloadGuid = Guid.NewGuid(),
             DownloadBinary = pdf,
             ContentType = "application/pdf",
-            Filename = string.IsNullOrEmpty(fileName) ? "legal-text" : fileName,
+            Filename = string.IsNullOrEmpty(fileNameBase) ? "legal-text" : fileNameBase,
             Extension = ".pdf",
             IsNew = true
         };
@@ -71,35 +68,16 @@ public class LegalTextsPdfService
         return download;
     }
 
-    /// <summary>A small valid PDF of one page that shows the title</summary>
+    /// <summary>A small valid PDF of one empty page that carries the title in its document information</summary>
     public virtual byte[] CreateSamplePdf(string title)
     {
-        var text = (title ?? string.Empty).Replace("\\", "\\\\").Replace("(", "\\(").Replace(")", "\\)");
-        var content = $"BT /F1 14 Tf 50 780 Td ({text}) Tj ET";
-        var objects = new[]
-        {
-            "<< /Type /Catalog /Pages 2 0 R >>",
-            "<< /Type /Pages /Kids [3 0 R] /Count 1 >>",
-            "<< /Type /Page /Parent 2 0 R /MediaBox [0 0 595 842] /Resources << /Font << /F1 4 0 R >> >> /Contents 5 0 R >>",
-            "<< /Type /Font /Subtype /Type1 /BaseFont /Helvetica /Encoding /WinAnsiEncoding >>",
-            $"<< /Length {Encoding.Latin1.GetByteCount(content)} >>\nstream\n{content}\nendstream"
-        };
+        using var document = new PdfDocument();
+        document.Info.Title = title ?? string.Empty;
+        document.AddPage();
+        using var output = new MemoryStream();
+        document.Save(output, false);
 
-        var pdf = new StringBuilder("%PDF-1.4\n");
-        var offsets = new List<int>();
-        for (var i = 0; i < objects.Length; i++)
-        {
-            offsets.Add(Encoding.Latin1.GetByteCount(pdf.ToString()));
-            pdf.Append(CultureInfo.InvariantCulture, $"{i + 1} 0 obj\n{objects[i]}\nendobj\n");
-        }
-
-        var xref = Encoding.Latin1.GetByteCount(pdf.ToString());
-        pdf.Append(CultureInfo.InvariantCulture, $"xref\n0 {objects.Length + 1}\n0000000000 65535 f \n");
-        foreach (var offset in offsets)
-            pdf.Append(CultureInfo.InvariantCulture, $"{offset:D10} 00000 n \n");
-        pdf.Append(CultureInfo.InvariantCulture, $"trailer\n<< /Size {objects.Length + 1} /Root 1 0 R >>\nstartxref\n{xref}\n%%EOF\n");
-
-        return Encoding.Latin1.GetBytes(pdf.ToString());
+        return output.ToArray();
     }
 
     /// <summary>

@@ -117,7 +117,7 @@ public class LegalTextsSelfTestService
         }
         else
         {
-            // List and get test requests carry only token, action and store
+            // The getversion and getaccountlist test requests carry only token, action and store
             requestBody = LtiSampleXml.BuildSimple(apiToken, action, storeId);
         }
 

@@ -3,7 +3,6 @@
 using System.Net;
 using System.Reflection;
 using FluentMigrator.Runner;
-using LicenseServer;
 using MelveVo.Plugin.Misc.ITRechtKanzleiLegalTexts;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.FileProviders;
@@ -54,7 +53,6 @@ services.AddSingleton<ISettingService, SettingService>();
 services.AddSingleton<IStaticCacheManager, StaticCacheManager>();
 services.AddSingleton<IPermissionService, PermissionService>();
 services.AddSingleton<IDateTimeHelper, DateTimeHelper>();
-services.AddSingleton<LicenseServerClient>();
 services.AddSingleton(typeof(MemoryTable<>));
 services.AddScoped(typeof(IRepository<>), typeof(MemoryRepository<>));
 services.AddScoped<IEventPublisher, EventPublisher>();
