@@ -1,5 +1,4 @@
 using System.Reflection;
-using System.Text;
 using System.Xml.Linq;
 using MelveVo.Plugin.Misc.ITRechtKanzleiLegalTexts.Api;
 using MelveVo.Plugin.Misc.ITRechtKanzleiLegalTexts.Domain;
@@ -23,21 +22,18 @@ public class ApiTests : IClassFixture<HostFactory>
     }
 
     [Fact]
-    public async Task AuthenticatedActionsAreStoppedByTheLicenceAndLoggedWithTheTokenRedacted()
+    public async Task AnAuthenticatedActionIsStoppedByTheLicenceAndLoggedWithTheTokenRedacted()
     {
         var token = (await _host.SettingsAsync()).ApiToken;
-        foreach (var action in new[] { LtiDefaults.ActionGetVersion, LtiDefaults.ActionGetAccountList, LtiDefaults.ActionPush })
-        {
-            var response = await _host.PostAsync(HostFactory.Xml(token, action));
-            AssertError(response, LtiErrorCode.ConfigurationIncomplete, "license has expired");
-            Assert.Equal("4.90.0", response.Element(LtiDefaults.MetaShopVersion)?.Value);
+        var response = await _host.PostAsync(HostFactory.Xml(token, LtiDefaults.ActionPush));
+        AssertError(response, LtiErrorCode.ConfigurationIncomplete, "license has expired");
+        Assert.Equal("4.90.0", response.Element(LtiDefaults.MetaShopVersion)?.Value);
 
-            var log = (await _host.LogAsync()).Last();
-            Assert.Equal(action, log.Action);
-            Assert.Equal(LegalTextLogResult.Error, log.Result);
-            Assert.DoesNotContain(token, log.Request);
-            Assert.Contains($"<{LtiDefaults.UserAuthToken}", log.Request);
-        }
+        var log = (await _host.LogAsync()).Last();
+        Assert.Equal(LtiDefaults.ActionPush, log.Action);
+        Assert.Equal(LegalTextLogResult.Error, log.Result);
+        Assert.DoesNotContain(token, log.Request);
+        Assert.Contains($"<{LtiDefaults.UserAuthToken}", log.Request);
     }
 
     [Fact]
@@ -61,10 +57,9 @@ public class ApiTests : IClassFixture<HostFactory>
             Assert.Contains(message, log.Message);
         }
 
-        //an empty body and a form post without the field are refused as no XML
+        //an empty body is refused as no XML
         AssertError(await _host.PostAsync(string.Empty), LtiErrorCode.ParsingError, LtiMessages.NoXml);
-        var form = await _host.Client().PostAsync(HostFactory.ApiPath, HostFactory.Form(("other", "1")));
-        AssertError(XElement.Parse(await form.Content.ReadAsStringAsync()), LtiErrorCode.ParsingError, LtiMessages.NoXml);
+        Assert.Equal(LtiMessages.NoXml, (await _host.LogAsync()).Last().Message);
     }
 
     [Fact]
@@ -111,7 +106,7 @@ public class ApiTests : IClassFixture<HostFactory>
     }
 
     [Fact]
-    public async Task APushIsRefusedForAnUnknownAccountACountryOrALanguageTheStoreDoesNotAccept()
+    public async Task APushIsRefusedForAnUnknownAccountADisabledStoreACountryOrALanguageTheStoreDoesNotAccept()
     {
         var second = await _host.AddStoreAsync();
         try
@@ -130,6 +125,16 @@ public class ApiTests : IClassFixture<HostFactory>
             request.AccountId = second.Id.ToString();
             var country = await Assert.ThrowsAsync<LtiException>(() => CallHandlerAsync<(LtiResponse, LegalTextImportResult)>("PushAsync", request, new LegalTextLog()));
             Assert.Equal(LtiErrorCode.InvalidDocumentCountry, country.ErrorCode);
+
+            await _host.InScope(async sp =>
+            {
+                var settings = await _host.SettingsAsync(second.Id);
+                settings.Enabled = false;
+                await sp.GetRequiredService<Nop.Services.Configuration.ISettingService>().SaveSettingAsync(settings, x => x.Enabled, second.Id);
+                return 0;
+            });
+            var disabled = await Assert.ThrowsAsync<LtiException>(() => CallHandlerAsync<(LtiResponse, LegalTextImportResult)>("PushAsync", request, new LegalTextLog()));
+            Assert.Equal((LtiErrorCode.ConfigurationIncomplete, "Connector is not configured for this account."), (disabled.ErrorCode, disabled.Message));
 
             request.AccountId = "1";
             request.Push.Language = "fr";

@@ -1,6 +1,6 @@
-using System.Net.Http.Headers;
 using System.Security.Cryptography;
 using System.Text;
+using System.Text.Json;
 using System.Xml.Linq;
 using MelveVo.Plugin.Misc.ITRechtKanzleiLegalTexts;
 using MelveVo.Plugin.Misc.ITRechtKanzleiLegalTexts.Api;
@@ -9,7 +9,6 @@ using MelveVo.Plugin.Misc.ITRechtKanzleiLegalTexts.Services;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.DependencyInjection;
-using Nop.Core.Domain.Localization;
 using Nop.Core.Domain.Stores;
 using Nop.Data;
 using Nop.Services.Configuration;
@@ -89,6 +88,14 @@ public class HostFactory : WebApplicationFactory<Program>
             var language = await sp.GetRequiredService<Nop.Services.Localization.ILanguageService>().GetLanguageByIdAsync(languageId);
             return await sp.GetRequiredService<ILegalTextImportService>().ImportAsync(push, store, language, settings, dryRun);
         });
+
+    /// <summary>Posts a form to an admin action and parses its JSON answer</summary>
+    public async Task<JsonElement> JsonAsync(string url, params (string, string)[] form)
+    {
+        var response = await Client().PostAsync(url, Form(form));
+        response.EnsureSuccessStatusCode();
+        return JsonDocument.Parse(await response.Content.ReadAsStringAsync()).RootElement;
+    }
 
     public static FormUrlEncodedContent Form(params (string Key, string Value)[] values) =>
         new(values.Select(v => new KeyValuePair<string, string>(v.Key, v.Value)));

@@ -22,7 +22,7 @@ public class LicenceTests : IClassFixture<HostFactory>
     }
 
     [Fact]
-    public async Task ExtendTrialAndASavedSerialNumberShowTheRefusalAndKeepTheGatesClosed()
+    public async Task ExtendTrialAndASavedSerialNumberShowTheRefusal()
     {
         var client = _host.Client();
         var trial = await FollowAsync(await client.PostAsync(Settings + "ExtendTrial", HostFactory.Form()), client);
@@ -33,9 +33,6 @@ public class LicenceTests : IClassFixture<HostFactory>
             ("TermsTopicId", "1"), ("PrivacyTopicId", "2"), ("HistoryVersionsToKeep", "10"), ("LogRetentionDays", "365"), ("RequireHttps", "true"))), client);
         Assert.Contains("<td id=\"license-status\">Expired</td>", saved);
         Assert.Contains("The licence server refused the licence check", saved);
-
-        var push = await _host.PostAsync(HostFactory.Xml((await _host.SettingsAsync()).ApiToken, LtiDefaults.ActionPush));
-        Assert.Contains("license has expired", push.Element(LtiDefaults.ErrorMessage)!.Value);
     }
 
     [Fact]

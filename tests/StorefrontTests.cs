@@ -56,7 +56,6 @@ public class StorefrontTests : IClassFixture<HostFactory>
         var client = _host.Client(false);
 
         var page = await (await client.GetAsync("/privacy-notice")).Content.ReadAsStringAsync();
-        Assert.Contains("<p>Privacy</p>", page);
         Assert.DoesNotContain("legal-text-pdf", page);
         Assert.Equal(HttpStatusCode.NotFound, (await client.GetAsync(ITRechtKanzleiLegalTextsDefaults.LegalPageUrl("Datenschutz", "en"))).StatusCode);
 

@@ -1,7 +1,6 @@
 // Stand-in for the nopCommerce host: loads the plugin, registers the stand-in services, seeds one store,
 // two languages and the shop topics, installs the plugin and offers the shop pages around it.
 using System.Net;
-using System.Reflection;
 using FluentMigrator.Runner;
 using MelveVo.Plugin.Misc.ITRechtKanzleiLegalTexts;
 using Microsoft.AspNetCore.Mvc;
@@ -10,15 +9,12 @@ using Nop.Core;
 using Nop.Core.Caching;
 using Nop.Core.Domain.Cms;
 using Nop.Core.Domain.Localization;
-using Nop.Core.Domain.Media;
 using Nop.Core.Domain.Messages;
 using Nop.Core.Domain.Orders;
-using Nop.Core.Domain.Seo;
 using Nop.Core.Domain.Stores;
 using Nop.Core.Domain.Topics;
 using Nop.Core.Infrastructure;
 using Nop.Data;
-using Nop.Services.Cms;
 using Nop.Services.Configuration;
 using Nop.Services.Events;
 using Nop.Services.Helpers;
@@ -94,10 +90,9 @@ foreach (var type in pluginAssembly.GetTypes().Where(t => t.IsClass && !t.IsAbst
 
 //the plugin's schema in a SQLite file
 Directory.CreateDirectory(Path.Combine(root, "App_Data"));
-var migrations = new ServiceCollection().AddFluentMigratorCore()
+services.AddFluentMigratorCore()
     .ConfigureRunner(runner => runner.AddSQLite().WithGlobalConnectionString($"Data Source={Path.Combine(root, "App_Data", "nop.db")}")
-        .ScanIn(pluginAssembly).For.Migrations())
-    .BuildServiceProvider();
+        .ScanIn(pluginAssembly).For.Migrations());
 
 var app = builder.Build();
 EngineContext.Current.ServiceProvider = app.Services;
@@ -126,8 +121,7 @@ using (var scope = app.Services.CreateScope())
     }
 
     EngineContext.Current.ServiceProvider = sp;
-    HostController.MigrationRunner = migrations.GetRequiredService<IMigrationRunner>();
-    HostController.MigrationRunner.MigrateUp();
+    sp.GetRequiredService<IMigrationRunner>().MigrateUp();
     await HostController.InstallAsync(sp);
     EngineContext.Current.ServiceProvider = app.Services;
 }
@@ -152,11 +146,7 @@ public class HostContext : IWebHelper, IStoreContext, IWorkContext
 
     public string GetStoreLocation() => GetCurrentStoreAsync().Result.Url;
 
-    public async Task<Store> GetCurrentStoreAsync()
-    {
-        var stores = await _storeService.GetAllStoresAsync();
-        return stores.FirstOrDefault(s => s.Id.ToString() == Read("storeId")) ?? stores.First();
-    }
+    public async Task<Store> GetCurrentStoreAsync() => (await _storeService.GetAllStoresAsync()).First();
 
     public Task<int> GetActiveStoreScopeConfigurationAsync() => Task.FromResult(int.TryParse(Read("storeScope"), out var id) ? id : 0);
 
@@ -207,7 +197,7 @@ public class HostController : Controller
     }
 
     /// <summary>Admin start page: menu, system warnings and the message tokens</summary>
-    public async Task<IActionResult> Index([FromServices] IEventPublisher eventPublisher)
+    public async Task<IActionResult> Index([FromServices] IEventPublisher eventPublisher, [FromServices] ITRechtKanzleiLegalTextsPlugin plugin)
     {
         var menu = new AdminMenuItem { SystemName = "Home", Title = "Home" };
         await eventPublisher.PublishAsync(new AdminMenuCreatedEvent(menu));
@@ -220,7 +210,7 @@ public class HostController : Controller
             (item.ChildNodes.Any() ? $"<ul>{string.Concat(item.ChildNodes.Select(Menu))}</ul>" : string.Empty) + "</li>";
         return Page("Administration",
             $"<h2>Menu</h2><ul id=\"menu\">{string.Concat(menu.ChildNodes.Select(Menu))}</ul>" +
-            $"<p><a href=\"/{MelveVo.Plugin.Misc.ITRechtKanzleiLegalTexts.Domain.RouteNames.Configure.RoutePattern}\">Configure the plugin</a></p>" +
+            $"<p><a href=\"{Encode(plugin.GetConfigurationPageUrl())}\">Configure the plugin</a></p>" +
             $"<h2>System warnings</h2><ul id=\"warnings\">{string.Concat(warnings.SystemWarnings.Select(w => $"<li>{w.Level}: {(w.DontEncode ? w.Text : Encode(w.Text))}</li>"))}</ul>" +
             $"<h2>Message tokens</h2><p id=\"tokens\">{Encode(string.Join(", ", tokens.AdditionalTokens.Select(t => $"%{t}%")))}</p>" +
             "<form method=\"post\" action=\"/Admin/CompleteOrder\"><button>Complete an order</button></form>" +
@@ -230,10 +220,10 @@ public class HostController : Controller
 
     /// <summary>Completes an order: raises the message events of the order-completed customer email and queues it</summary>
     [HttpPost]
-    public async Task<IActionResult> CompleteOrder(int languageId, [FromServices] IEventPublisher eventPublisher, [FromServices] IQueuedEmailService queuedEmailService,
+    public async Task<IActionResult> CompleteOrder([FromServices] IEventPublisher eventPublisher, [FromServices] IQueuedEmailService queuedEmailService,
         [FromServices] IStoreContext storeContext, [FromServices] IWorkContext workContext)
     {
-        var order = new Order { Id = Random.Shared.Next(1000, 9999), StoreId = (await storeContext.GetCurrentStoreAsync()).Id, CustomerLanguageId = languageId > 0 ? languageId : (await workContext.GetWorkingLanguageAsync()).Id };
+        var order = new Order { Id = Random.Shared.Next(1000, 9999), StoreId = (await storeContext.GetCurrentStoreAsync()).Id, CustomerLanguageId = (await workContext.GetWorkingLanguageAsync()).Id };
         order.CustomOrderNumber = order.Id.ToString();
         var template = new MessageTemplate
         {
@@ -242,7 +232,7 @@ public class HostController : Controller
             Body = "<p>Your order %Order.OrderNumber% is completed.</p>%LegalTexts.TermsHtml%<p><a href=\"%LegalTexts.TermsPdfUrl%\">Terms (PDF)</a> <a href=\"%LegalTexts.WithdrawalPdfUrl%\">Withdrawal (PDF)</a></p>%LegalTexts.WithdrawalHtml%"
         };
         var tokens = new List<Token> { new("Order.OrderNumber", order.CustomOrderNumber) };
-        await eventPublisher.PublishAsync(new EntityTokensAddedEvent<Order>(order, tokens));
+        await eventPublisher.PublishAsync(new EntityTokensAddedEvent<Order>(order));
         await eventPublisher.PublishAsync(new MessageTokensAddedEvent(template, tokens));
 
         string Replace(string text) => tokens.Aggregate(text, (current, token) =>
@@ -278,19 +268,16 @@ public class HostController : Controller
 
     /// <summary>Uninstalls the plugin and drops its schema</summary>
     [HttpPost]
-    public async Task<IActionResult> Uninstall()
+    public async Task<IActionResult> Uninstall([FromServices] IMigrationRunner migrationRunner)
     {
         var plugin = HttpContext.RequestServices.GetRequiredService<ITRechtKanzleiLegalTextsPlugin>();
         if (!plugin.PluginDescriptor.Installed)
             return Page("Uninstall", "<p>The plugin is not installed.</p>");
         await plugin.UninstallAsync();
-        MigrationRunner.MigrateDown(0);
+        migrationRunner.MigrateDown(0);
         plugin.PluginDescriptor.Installed = false;
         return Page("Uninstall", "<p>The plugin has been uninstalled.</p>");
     }
-
-    /// <summary>Migration runner of the plugin's schema</summary>
-    public static IMigrationRunner MigrationRunner { get; set; }
 }
 
 public partial class Program

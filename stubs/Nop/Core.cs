@@ -1,5 +1,4 @@
 // Stand-in for nopCommerce (Nop.Core): the core types the plugin calls, in memory.
-using System.Linq.Expressions;
 using Nop.Core.Domain.Localization;
 using Nop.Core.Domain.Stores;
 
@@ -46,8 +45,6 @@ namespace Nop.Core
     /// <summary>Paged list</summary>
     public interface IPagedList<T> : IList<T>
     {
-        int PageIndex { get; }
-        int PageSize { get; }
         int TotalCount { get; }
     }
 
@@ -57,14 +54,11 @@ namespace Nop.Core
         public PagedList(IEnumerable<T> source, int pageIndex, int pageSize)
         {
             var all = source.ToList();
-            PageIndex = Math.Max(0, pageIndex);
-            PageSize = Math.Max(1, pageSize);
+            pageSize = Math.Max(1, pageSize);
             TotalCount = all.Count;
-            AddRange(all.Skip((int)Math.Min(int.MaxValue, (long)PageIndex * PageSize)).Take(PageSize));
+            AddRange(all.Skip((int)Math.Min(int.MaxValue, (long)Math.Max(0, pageIndex) * pageSize)).Take(pageSize));
         }
 
-        public int PageIndex { get; }
-        public int PageSize { get; }
         public int TotalCount { get; }
     }
 
@@ -91,8 +85,6 @@ namespace Nop.Core.Caching
     /// <summary>Cache key</summary>
     public class CacheKey
     {
-        public CacheKey(string key) => Key = key;
-        public string Key { get; }
     }
 
     /// <summary>Static cache: the stand-in keeps nothing, so removing is a no-op</summary>
@@ -184,7 +176,6 @@ namespace Nop.Core
     /// <summary>Version of the shop</summary>
     public static class NopVersion
     {
-        public const string CURRENT_VERSION = "4.90";
         public const string FULL_VERSION = "4.90.0";
     }
 }

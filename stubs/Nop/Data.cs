@@ -19,7 +19,7 @@ namespace Nop.Data
         Task UpdateAsync(T entity, bool publishEvent = true);
         Task DeleteAsync(T entity, bool publishEvent = true);
         Task<int> DeleteAsync(Expression<Func<T, bool>> predicate);
-        Task TruncateAsync(bool resetIdentity = false);
+        Task TruncateAsync();
     }
 
     /// <summary>Rows of one entity type, kept for the life of the process</summary>
@@ -94,14 +94,10 @@ namespace Nop.Data
                 return Task.FromResult(_table.Rows.RemoveAll(row => match(row)));
         }
 
-        public Task TruncateAsync(bool resetIdentity = false)
+        public Task TruncateAsync()
         {
             lock (_table)
-            {
                 _table.Rows.Clear();
-                if (resetIdentity)
-                    _table.LastId = 0;
-            }
 
             return Task.CompletedTask;
         }
@@ -133,14 +129,9 @@ namespace Nop.Data.Mapping
 namespace Nop.Data.Mapping.Builders
 {
     /// <summary>Column mapping of one entity</summary>
-    public abstract class NopEntityBuilder<T> : IEntityBuilder where T : BaseEntity
+    public abstract class NopEntityBuilder<T> where T : BaseEntity
     {
         public abstract void MapEntity(CreateTableExpressionBuilder table);
-    }
-
-    public interface IEntityBuilder
-    {
-        void MapEntity(CreateTableExpressionBuilder table);
     }
 }
 
@@ -148,9 +139,7 @@ namespace Nop.Data.Migrations
 {
     public enum MigrationProcessType
     {
-        NoMatter,
-        Installation,
-        Update
+        NoMatter
     }
 
     /// <summary>Migration whose version is its date</summary>
@@ -159,10 +148,7 @@ namespace Nop.Data.Migrations
         public NopMigrationAttribute(string dateTime, string description, MigrationProcessType targetMigrationProcess = MigrationProcessType.NoMatter)
             : base(DateTime.ParseExact(dateTime, "yyyy/MM/dd HH:mm:ss:fffffff", CultureInfo.InvariantCulture).Ticks, description)
         {
-            TargetMigrationProcess = targetMigrationProcess;
         }
-
-        public MigrationProcessType TargetMigrationProcess { get; }
     }
 }
 
@@ -191,26 +177,15 @@ namespace Nop.Data.Extensions
             var mapped = table.Expression.Columns.Select(column => column.Name).ToHashSet(StringComparer.OrdinalIgnoreCase);
             foreach (var property in typeof(T).GetProperties().Where(p => p.CanWrite && !mapped.Contains(p.Name)))
             {
-                var type = Nullable.GetUnderlyingType(property.PropertyType) ?? property.PropertyType;
-                var nullable = Nullable.GetUnderlyingType(property.PropertyType) != null;
-                ICreateTableColumnOptionOrWithColumnSyntax column;
+                var type = property.PropertyType;
                 if (type == typeof(int))
-                    column = table.WithColumn(property.Name).AsInt32();
+                    table.WithColumn(property.Name).AsInt32().NotNullable();
                 else if (type == typeof(bool))
-                    column = table.WithColumn(property.Name).AsBoolean();
+                    table.WithColumn(property.Name).AsBoolean().NotNullable();
                 else if (type == typeof(DateTime))
-                    column = table.WithColumn(property.Name).AsDateTime2();
-                else if (type == typeof(decimal))
-                    column = table.WithColumn(property.Name).AsDecimal(18, 4);
+                    table.WithColumn(property.Name).AsDateTime2().NotNullable();
                 else if (type == typeof(string))
-                    (column, nullable) = (table.WithColumn(property.Name).AsString(int.MaxValue), true);
-                else
-                    continue;
-
-                if (nullable)
-                    column.Nullable();
-                else
-                    column.NotNullable();
+                    table.WithColumn(property.Name).AsString(int.MaxValue).Nullable();
             }
         }
     }

@@ -29,16 +29,12 @@ namespace Nop.Services.Plugins
     public class PluginDescriptor
     {
         public string SystemName { get; set; }
-        public string FriendlyName { get; set; }
-        public string Version { get; set; }
         public bool Installed { get; set; }
     }
 
     public enum LoadPluginsMode
     {
-        All,
-        InstalledOnly,
-        NotInstalledOnly
+        InstalledOnly
     }
 
     public interface IPluginService
@@ -60,8 +56,7 @@ namespace Nop.Services.Plugins
         public IList<PluginDescriptor> Descriptors { get; }
 
         public Task<PluginDescriptor> GetPluginDescriptorBySystemNameAsync<TPlugin>(string systemName, LoadPluginsMode loadMode = LoadPluginsMode.InstalledOnly) where TPlugin : class, IPlugin =>
-            Task.FromResult(Descriptors.FirstOrDefault(d => d.SystemName == systemName
-                && (loadMode == LoadPluginsMode.All || d.Installed == (loadMode == LoadPluginsMode.InstalledOnly))));
+            Task.FromResult(Descriptors.FirstOrDefault(d => d.SystemName == systemName && d.Installed));
     }
 }
 

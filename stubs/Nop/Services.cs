@@ -24,14 +24,14 @@ namespace Nop.Services
 {
     public static class EnumExtensions
     {
-        /// <summary>Select list of an enum's values with their localized names</summary>
-        public static async Task<SelectList> ToSelectListAsync<TEnum>(this TEnum enumObj, bool markCurrentAsSelected = true) where TEnum : struct, Enum
+        /// <summary>Select list of an enum's values with their localized names; the plugin marks no value as selected</summary>
+        public static async Task<SelectList> ToSelectListAsync<TEnum>(this TEnum enumObj, bool markCurrentAsSelected) where TEnum : struct, Enum
         {
             var localizationService = Nop.Core.Infrastructure.EngineContext.Current.Resolve<ILocalizationService>();
             var values = new List<SelectListItem>();
             foreach (var value in Enum.GetValues<TEnum>())
                 values.Add(new SelectListItem(await localizationService.GetLocalizedEnumAsync(value), Convert.ToInt32(value).ToString(CultureInfo.InvariantCulture)));
-            return new SelectList(values, "Value", "Text", markCurrentAsSelected ? Convert.ToInt32(enumObj).ToString(CultureInfo.InvariantCulture) : null);
+            return new SelectList(values, "Value", "Text");
         }
     }
 }
@@ -40,7 +40,7 @@ namespace Nop.Services.Configuration
 {
     public static class NopSettingsDefaults
     {
-        public static CacheKey SettingsAllAsDictionaryCacheKey => new("Nop.setting.all.dictionary.");
+        public static CacheKey SettingsAllAsDictionaryCacheKey => new();
     }
 
     public interface ISettingService
@@ -153,8 +153,8 @@ namespace Nop.Services.Localization
     {
         Task<string> GetResourceAsync(string resourceKey);
         Task<string> GetLocalizedEnumAsync<TEnum>(TEnum enumValue) where TEnum : struct;
-        Task AddOrUpdateLocaleResourceAsync(IDictionary<string, string> resources, int? languageId = null);
-        Task DeleteLocaleResourcesAsync(string resourceNamePrefix, int? languageId = null);
+        Task AddOrUpdateLocaleResourceAsync(IDictionary<string, string> resources);
+        Task DeleteLocaleResourcesAsync(string resourceNamePrefix);
     }
 
     /// <summary>Locale resources; a missing resource reads as its key</summary>
@@ -185,9 +185,9 @@ namespace Nop.Services.Localization
             return text == key ? enumValue.ToString() : text;
         }
 
-        public async Task AddOrUpdateLocaleResourceAsync(IDictionary<string, string> resources, int? languageId = null)
+        public async Task AddOrUpdateLocaleResourceAsync(IDictionary<string, string> resources)
         {
-            foreach (var language in _languageRepository.Table.Where(l => languageId == null || l.Id == languageId).ToList())
+            foreach (var language in _languageRepository.Table.ToList())
             {
                 foreach (var (name, value) in resources)
                 {
@@ -203,10 +203,9 @@ namespace Nop.Services.Localization
             }
         }
 
-        public async Task DeleteLocaleResourcesAsync(string resourceNamePrefix, int? languageId = null)
+        public async Task DeleteLocaleResourcesAsync(string resourceNamePrefix)
         {
-            await _resourceRepository.DeleteAsync(r => (languageId == null || r.LanguageId == languageId)
-                && r.ResourceName.StartsWith(resourceNamePrefix, StringComparison.OrdinalIgnoreCase));
+            await _resourceRepository.DeleteAsync(r => r.ResourceName.StartsWith(resourceNamePrefix, StringComparison.OrdinalIgnoreCase));
         }
     }
 
@@ -315,8 +314,7 @@ namespace Nop.Services.Messages
     public enum NotifyType
     {
         Success,
-        Error,
-        Warning
+        Error
     }
 
     public record NotifyData(NotifyType Type, string Message);
@@ -396,14 +394,9 @@ namespace Nop.Services.Messages
 
     public class EntityTokensAddedEvent<T> where T : BaseEntity
     {
-        public EntityTokensAddedEvent(T entity, IList<Token> tokens)
-        {
-            Entity = entity;
-            Tokens = tokens;
-        }
+        public EntityTokensAddedEvent(T entity) => Entity = entity;
 
         public T Entity { get; }
-        public IList<Token> Tokens { get; }
     }
 
     public class MessageTokensAddedEvent

@@ -1,7 +1,6 @@
 // Stand-in for nopCommerce (Nop.Web, Nop.Web.Framework): the MVC base types, models, menu, warnings and widget zones the plugin uses.
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Filters;
-using Microsoft.AspNetCore.Mvc.Rendering;
 using Microsoft.AspNetCore.Routing;
 using Microsoft.Extensions.DependencyInjection;
 using Nop.Core;
@@ -20,7 +19,6 @@ namespace Nop.Web.Framework.Models
 {
     public abstract record BaseNopModel
     {
-        public Dictionary<string, object> CustomProperties { get; set; } = new();
     }
 
     public abstract record BaseNopEntityModel : BaseNopModel
@@ -35,24 +33,19 @@ namespace Nop.Web.Framework.Models
         public int PageSize => Length;
         public int Start { get; set; }
         public int Length { get; set; } = 15;
-        public int Draw { get; set; }
-        public string AvailablePageSizes { get; set; }
 
-        public void SetGridPageSize() => SetGridPageSize(15, "7, 15, 20, 50, 100");
+        public void SetGridPageSize() => SetGridPageSize(15);
 
         public void SetGridPageSize(int pageSize, string availablePageSizes = null)
         {
             Start = 0;
             Length = pageSize;
-            AvailablePageSizes = availablePageSizes;
         }
     }
 
     public abstract record BasePagedListModel<T> : BaseNopModel where T : BaseNopModel
     {
         public IEnumerable<T> Data { get; set; }
-        public int Draw { get; set; }
-        public int RecordsFiltered { get; set; }
         public int RecordsTotal { get; set; }
     }
 }
@@ -72,9 +65,7 @@ namespace Nop.Web.Framework.Models.Extensions
             await foreach (var item in dataFillFunction())
                 data.Add(item);
             listModel.Data = data;
-            listModel.Draw = searchModel.Draw;
             listModel.RecordsTotal = objectList.TotalCount;
-            listModel.RecordsFiltered = objectList.TotalCount;
             return listModel;
         }
     }
@@ -197,11 +188,7 @@ namespace Nop.Web.Areas.Admin.Models.Common
 {
     public enum SystemWarningLevel
     {
-        Pass,
-        Recommendation,
-        CopyrightRemovalKey,
-        Warning,
-        Fail
+        CopyrightRemovalKey
     }
 
     public record SystemWarningModel : Nop.Web.Framework.Models.BaseNopModel
