@@ -121,15 +121,15 @@ public class LegalTextsSelfTestService
             requestBody = LtiSampleXml.BuildSimple(apiToken, action, storeId);
         }
 
-        var (statusCode, body, httpError, error) = await _httpClient.PostXmlAsync(endpoint, requestBody, 15);
+        var (statusCode, body, redirectUrl, error) = await _httpClient.PostXmlAsync(endpoint, requestBody, 15);
 
         // A failed transport is reported without a body as result
         if (!string.IsNullOrEmpty(error))
             return (null, 0, endpoint + $" request failed with X-Error: {error}", null);
 
-        // An HTTP error is reported together with the raw response body
-        if (!string.IsNullOrEmpty(httpError))
-            return (null, 0, $"{endpoint} answered with HTTP status {statusCode} and the error '{httpError}'.", body);
+        // An HTTP error or redirect is reported together with the raw response body
+        if (statusCode is < 200 or >= 300)
+            return (null, 0, $"{endpoint} answered with HTTP status {statusCode}" + (string.IsNullOrEmpty(redirectUrl) ? "." : $" and a redirect to '{redirectUrl}'."), body);
 
         try
         {
