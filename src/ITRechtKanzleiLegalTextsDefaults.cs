@@ -158,7 +158,7 @@ public static class ITRechtKanzleiLegalTextsDefaults
     public const string TEST_ACTION_CHECK_CREDENTIALS = Api.LtiDefaults.ActionGetVersion;
 
     /// <summary>Connection test: account list</summary>
-    public const string TEST_ACTION_WRITE_CHECKLIST_ITEM = Api.LtiDefaults.ActionGetAccountList;
+    public const string TEST_ACTION_GET_ACCOUNT_LIST = Api.LtiDefaults.ActionGetAccountList;
 
     /// <summary>Connection test: push of a sample text</summary>
     public const string TEST_ACTION_PUSH = Api.LtiDefaults.ActionPush;

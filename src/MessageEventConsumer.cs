@@ -132,19 +132,19 @@ public class MessageEventConsumer :
             if (eventMessage.Message.Name == MessageTemplateSystemNames.OrderCompletedCustomerNotification &&
                 settings.AttachPdfToOrderEmail && order != null)
             {
-                var attachTexts = texts[LegalTextType.Terms];
-                var attachWithdrawal = texts[LegalTextType.Withdrawal];
-                var downloadTexts = attachTexts.Text?.PdfDownloadId > 0 ? attachTexts.Language
-                    : attachWithdrawal.Text?.PdfDownloadId > 0 ? attachWithdrawal.Language
+                var terms = texts[LegalTextType.Terms];
+                var withdrawal = texts[LegalTextType.Withdrawal];
+                var attachmentLanguage = terms.Text?.PdfDownloadId > 0 ? terms.Language
+                    : withdrawal.Text?.PdfDownloadId > 0 ? withdrawal.Language
                     : null;
 
-                if (downloadTexts == null)
+                if (attachmentLanguage == null)
                     return;
 
                 _emailContext.Pending = true;
                 _emailContext.PendingSinceUtc = DateTime.UtcNow;
                 _emailContext.StoreId = store.Id;
-                _emailContext.LanguageId = downloadTexts.Id;
+                _emailContext.LanguageId = attachmentLanguage.Id;
             }
         }
         catch (Exception ex)

@@ -17,17 +17,17 @@ public static class PluginLog
     /// <summary>
     /// Gets the support system name of the plugin
     /// </summary>
-    public static string SystemName2 => MelveVo.Plugin.Misc.ITRechtKanzleiLegalTexts.Domain.Constants.PluginSupportSystemName;
+    public static string SupportSystemName => MelveVo.Plugin.Misc.ITRechtKanzleiLegalTexts.Domain.Constants.PluginSupportSystemName;
 
     /// <summary>
     /// Gets the support-all system name of the plugin
     /// </summary>
-    public static string SystemName2All => MelveVo.Plugin.Misc.ITRechtKanzleiLegalTexts.Domain.Constants.PluginSupportAllSystemName;
+    public static string SupportAllSystemName => MelveVo.Plugin.Misc.ITRechtKanzleiLegalTexts.Domain.Constants.PluginSupportAllSystemName;
 
     /// <summary>
     /// Gets the translator system name of the plugin
     /// </summary>
-    public static string SystemName3 => MelveVo.Plugin.Misc.ITRechtKanzleiLegalTexts.Domain.Constants.PluginSupportTranslator;
+    public static string TranslatorSystemName => MelveVo.Plugin.Misc.ITRechtKanzleiLegalTexts.Domain.Constants.PluginSupportTranslator;
 
     public static string Folder => MelveVo.Plugin.Misc.ITRechtKanzleiLegalTexts.Domain.Constants.PluginFolder;
 

@@ -8,16 +8,16 @@ namespace MelveVo.Plugin.Misc.ITRechtKanzleiLegalTexts;
 /// </summary>
 public class SystemWarningCreatedEventConsumer : IConsumer<SystemWarningCreatedEvent>
 {
-    private readonly TestDataPlugin _apiService;
+    private readonly TestDataPlugin _testDataPlugin;
 
-    public SystemWarningCreatedEventConsumer(TestDataPlugin apiService)
+    public SystemWarningCreatedEventConsumer(TestDataPlugin testDataPlugin)
     {
-        _apiService = apiService;
+        _testDataPlugin = testDataPlugin;
     }
 
     public async Task HandleEventAsync(SystemWarningCreatedEvent eventMessage)
     {
-        var warningMsg = await _apiService.GetMessageAboutLicenceAsync();
+        var warningMsg = await _testDataPlugin.GetMessageAboutLicenceAsync();
         if (string.IsNullOrEmpty(warningMsg))
             return;
 

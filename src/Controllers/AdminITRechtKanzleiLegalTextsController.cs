@@ -20,7 +20,7 @@ public partial class AdminITRechtKanzleiLegalTextsController : BaseAdminControll
     private readonly ILegalTextService _legalTextService;
     private readonly ILegalTextsModelFactory _modelFactory;
     private readonly INotificationService _notificationService;
-    private readonly TestDataPlugin _vsn;
+    private readonly TestDataPlugin _testDataPlugin;
 
     #endregion
 
@@ -31,18 +31,18 @@ public partial class AdminITRechtKanzleiLegalTextsController : BaseAdminControll
         ILegalTextService legalTextService,
         ILegalTextsModelFactory modelFactory,
         INotificationService notificationService,
-        TestDataPlugin vsn)
+        TestDataPlugin testDataPlugin)
     {
         _importService = importService;
         _legalTextService = legalTextService;
         _modelFactory = modelFactory;
         _notificationService = notificationService;
-        _vsn = vsn;
+        _testDataPlugin = testDataPlugin;
     }
 
     private async Task CheckLicenseAsync()
     {
-        var message = await _vsn.GetMessageAboutLicenceAsync();
+        var message = await _testDataPlugin.GetMessageAboutLicenceAsync();
         if (!string.IsNullOrEmpty(message))
             _notificationService.ErrorNotification(message);
     }

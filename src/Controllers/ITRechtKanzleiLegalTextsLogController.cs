@@ -17,7 +17,7 @@ public partial class ITRechtKanzleiLegalTextsLogController : BaseAdminController
     private readonly ILegalTextsModelFactory _modelFactory;
     private readonly ILocalizationService _localizationService;
     private readonly INotificationService _notificationService;
-    private readonly TestDataPlugin _vsn;
+    private readonly TestDataPlugin _testDataPlugin;
 
     #endregion
 
@@ -28,18 +28,18 @@ public partial class ITRechtKanzleiLegalTextsLogController : BaseAdminController
         ILegalTextsModelFactory modelFactory,
         ILocalizationService localizationService,
         INotificationService notificationService,
-        TestDataPlugin vsn)
+        TestDataPlugin testDataPlugin)
     {
         _logService = logService;
         _modelFactory = modelFactory;
         _localizationService = localizationService;
         _notificationService = notificationService;
-        _vsn=vsn;
+        _testDataPlugin = testDataPlugin;
     }
 
     private async Task CheckLicenseAsync()
     {
-        var message = await _vsn.GetMessageAboutLicenceAsync();
+        var message = await _testDataPlugin.GetMessageAboutLicenceAsync();
         if (!string.IsNullOrEmpty(message))
             _notificationService.ErrorNotification(message);
 

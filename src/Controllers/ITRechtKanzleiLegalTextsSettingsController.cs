@@ -185,7 +185,7 @@ public class ITRechtKanzleiLegalTextsSettingsController : BaseAdminController
             }
 
             var action = (testAction ?? string.Empty).Trim().ToLowerInvariant();
-            if (action != ITRechtKanzleiLegalTextsDefaults.TEST_ACTION_WRITE_CHECKLIST_ITEM && action != ITRechtKanzleiLegalTextsDefaults.TEST_ACTION_PUSH)
+            if (action != ITRechtKanzleiLegalTextsDefaults.TEST_ACTION_GET_ACCOUNT_LIST && action != ITRechtKanzleiLegalTextsDefaults.TEST_ACTION_PUSH)
                 action = ITRechtKanzleiLegalTextsDefaults.TEST_ACTION_CHECK_CREDENTIALS;
 
             var type = Enum.IsDefined(typeof(Domain.LegalTextType), typeId)

@@ -47,7 +47,7 @@ public class LegalTextsModelFactory : ILegalTextsModelFactory
         IStoreContext storeContext,
         IStoreService storeService,
         ITopicService topicService,
-        TestDataPlugin vsn)
+        TestDataPlugin testDataPlugin)
     {
         _dateTimeHelper = dateTimeHelper;
         _languageService = languageService;
@@ -59,7 +59,7 @@ public class LegalTextsModelFactory : ILegalTextsModelFactory
         _storeContext = storeContext;
         _storeService = storeService;
         _topicService = topicService;
-        _testDataPlugin = vsn;
+        _testDataPlugin = testDataPlugin;
     }
 
     #endregion
@@ -185,9 +185,9 @@ public class LegalTextsModelFactory : ILegalTextsModelFactory
         model.AvailableTestActions.Add(new SelectListItem(availableTestActionText,
             ITRechtKanzleiLegalTextsDefaults.TEST_ACTION_CHECK_CREDENTIALS));
 
-        var availableTestWriteActionText = await GetResourceAsync("Configure.AvailableTestAction.WriteChecklistItem");
-        model.AvailableTestActions.Add(new SelectListItem(availableTestWriteActionText,
-            ITRechtKanzleiLegalTextsDefaults.TEST_ACTION_WRITE_CHECKLIST_ITEM));
+        var availableTestAccountListActionText = await GetResourceAsync("Configure.AvailableTestAction.WriteChecklistItem");
+        model.AvailableTestActions.Add(new SelectListItem(availableTestAccountListActionText,
+            ITRechtKanzleiLegalTextsDefaults.TEST_ACTION_GET_ACCOUNT_LIST));
 
         var availableTestPushActionText = await GetResourceAsync("Configure.AvailableTestAction.Push");
         model.AvailableTestActions.Add(new SelectListItem(availableTestPushActionText,

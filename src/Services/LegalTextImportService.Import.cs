@@ -213,8 +213,8 @@ namespace MelveVo.Plugin.Misc.ITRechtKanzleiLegalTexts.Services
                 //Startsprache: Titel und Text des Themas, sonst die lokalisierten Werte
                 Language primaryLanguage = await GetPrimaryLanguageAsync(store);
                 bool isPrimary = primaryLanguage == null || primaryLanguage.Id == language.Id;
-                string oldTitle = isPrimary ? topic.Title : await GetSettingValueAsync(language.Id, topic.Id, nameof(Topic.Title));
-                string oldBody = isPrimary ? topic.Body : await GetSettingValueAsync(language.Id, topic.Id, nameof(Topic.Body));
+                string oldTitle = isPrimary ? topic.Title : await GetLocalizedValueAsync(language.Id, topic.Id, nameof(Topic.Title));
+                string oldBody = isPrimary ? topic.Body : await GetLocalizedValueAsync(language.Id, topic.Id, nameof(Topic.Body));
 
                 string html = push.Html;
                 string htmlHash = ITRechtKanzleiLegalTextsDefaults.GetHtmlHash(html);

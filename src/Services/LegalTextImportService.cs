@@ -267,7 +267,7 @@ namespace MelveVo.Plugin.Misc.ITRechtKanzleiLegalTexts.Services
         /// <param name="topicId">Die Themen-Id.</param>
         /// <param name="key">Der Schlüssel des lokalisierten Werts.</param>
         /// <returns>Der Task mit dem Wert bzw. einer leeren Zeichenkette.</returns>
-        private async Task<string> GetSettingValueAsync(int languageId, int topicId, string key)
+        private async Task<string> GetLocalizedValueAsync(int languageId, int topicId, string key)
         {
             return await _localizedEntityService.GetLocalizedValueAsync(languageId, topicId, nameof(Topic), key)
                 ?? string.Empty;
@@ -397,8 +397,8 @@ namespace MelveVo.Plugin.Misc.ITRechtKanzleiLegalTexts.Services
                 {
                     if (restoreEntry.LanguageId > 0)
                     {
-                        string oldBody = await GetSettingValueAsync(restoreEntry.LanguageId, topic.Id, nameof(Topic.Body));
-                        string oldTitle = await GetSettingValueAsync(restoreEntry.LanguageId, topic.Id, nameof(Topic.Title));
+                        string oldBody = await GetLocalizedValueAsync(restoreEntry.LanguageId, topic.Id, nameof(Topic.Body));
+                        string oldTitle = await GetLocalizedValueAsync(restoreEntry.LanguageId, topic.Id, nameof(Topic.Title));
                         int restoredHistoryId = await AddHistoryWithBackupsAsync(
                             restoreEntry.StoreId,
                             restoreEntry.TextType,
