@@ -184,10 +184,8 @@ public class LegalTextLogService : ILegalTextLogService
 
         var createdBeforeUtc = DateTime.UtcNow.AddDays(-settings.LogRetentionDays);
 
-        var query = await _logRepository.DeleteAsync(
+        return await _logRepository.DeleteAsync(
             log => log.CreatedOnUtc < createdBeforeUtc);
-
-        return query;
     }
 
     #endregion

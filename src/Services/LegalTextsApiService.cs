@@ -143,8 +143,8 @@ namespace MelveVo.Plugin.Misc.ITRechtKanzleiLegalTexts.Services
             {
                 logItem.Request = LtiXmlParser.Sanitize(requestXml, Math.Min(2000, maxRequestChars), maxRequestChars);
                 logItem.Response = responseXml;
-                var log = await _logService.InsertAsync(logItem).ConfigureAwait(false);
-                if (log && importResult?.HistoryIds.Any() == true)
+                var inserted = await _logService.InsertAsync(logItem).ConfigureAwait(false);
+                if (inserted && importResult?.HistoryIds.Any() == true)
                 {
                     await _legalTextService.SetHistoryLogIdAsync(importResult.HistoryIds, logItem.Id).ConfigureAwait(false);
                 }
@@ -243,9 +243,7 @@ namespace MelveVo.Plugin.Misc.ITRechtKanzleiLegalTexts.Services
                         resp = await GetAccountsAsync(logItem).ConfigureAwait(false);
                         break;
                     case LtiDefaults.ActionPush:
-                        var imp = await PushAsync(request, logItem).ConfigureAwait(false);
-                        resp = imp.Item1;
-                        importResult = imp.Item2;
+                        (resp, importResult) = await PushAsync(request, logItem).ConfigureAwait(false);
                         break;
                     default:
                         throw new LtiException(LtiErrorCode.InvalidAction, $"Unsupported action '{request.Action}'.");
@@ -291,11 +289,11 @@ namespace MelveVo.Plugin.Misc.ITRechtKanzleiLegalTexts.Services
                 throw new LtiException(LtiErrorCode.ValidAuthToken, "Connector deployed. Credentials are no longer checked by user name and password. Please check the configuration and send the new API token.");
             }
 
-            IList<Store> source = await _storeService.GetAllStoresAsync().ConfigureAwait(false);
+            IList<Store> stores = await _storeService.GetAllStoresAsync().ConfigureAwait(false);
             Store store;
-            if (source.Count == 1)
+            if (stores.Count == 1)
             {
-                store = source[0];
+                store = stores[0];
             }
             else
             {
@@ -305,13 +303,13 @@ namespace MelveVo.Plugin.Misc.ITRechtKanzleiLegalTexts.Services
                 }
                 else
                 {
-                    store = source.FirstOrDefault(item => item.Id == storeId);
+                    store = stores.FirstOrDefault(item => item.Id == storeId);
                 }
 
                 if (store == null)
                 {
-                    IList<(Store Store, ITRechtKanzleiLegalTextsSettings Settings)> tuples = await GetEnabledStoresAsync(source).ConfigureAwait(false);
-                    var accounts = tuples.Select(item => item.Store.Id.ToString(CultureInfo.InvariantCulture));
+                    IList<(Store Store, ITRechtKanzleiLegalTextsSettings Settings)> enabledStores = await GetEnabledStoresAsync(stores).ConfigureAwait(false);
+                    var accounts = enabledStores.Select(item => item.Store.Id.ToString(CultureInfo.InvariantCulture));
                     throw new LtiException(LtiErrorCode.InvalidUserAccountId, $"No account is configured for this id. Available accounts: {string.Join(", ", accounts)}.");
                 }
             }
@@ -340,7 +338,7 @@ namespace MelveVo.Plugin.Misc.ITRechtKanzleiLegalTexts.Services
             LegalTextImportResult importResult = await _importService.ImportAsync(push, store, language, settings, request.IsDryRun).ConfigureAwait(false);
             logItem.TopicId = importResult.TopicId;
             logItem.Message = importResult.Result + " Topic '" + importResult.TopicId + "' for language " + language.UniqueSeoCode + ", " + importResult.TargetUrl + ". "
-                + (importResult.Warnings.Any() ? string.Concat(new object[] { " ", string.Join(" ", importResult.Warnings) }) : string.Empty);
+                + (importResult.Warnings.Any() ? " " + string.Join(" ", importResult.Warnings) : string.Empty);
             return (LtiResponse.Push(importResult.TargetUrl), importResult);
         }
 
