@@ -135,11 +135,11 @@ public class ITRechtKanzleiLegalTextsPlugin : BasePlugin, IMiscPlugin, IWidgetPl
             AllowedCountries = string.Empty,
             ShowPdfLink = true,
             AttachPdfToOrderEmail = true,
-            HistoryVersionsToKeep = 10,
-            LogRetentionDays = 365,
+            HistoryVersionsToKeep = ITRechtKanzleiLegalTextsDefaults.DefaultHistoryVersionsToKeep,
+            LogRetentionDays = ITRechtKanzleiLegalTextsDefaults.DefaultLogRetentionDays,
             showDebugInfo = false,
             SerialNumber = string.Empty,
-            Version = 100
+            Version = PluginLog.ReleaseVersion
         };
 
         await _settingService.SaveSettingAsync(settings);
@@ -222,14 +222,14 @@ public class ITRechtKanzleiLegalTextsPlugin : BasePlugin, IMiscPlugin, IWidgetPl
         var settingsService = EngineContext.Current.Resolve<ISettingService>();
 
         var settings = await settingsService.LoadSettingAsync<ITRechtKanzleiLegalTextsSettings>();
-        var needsMigration = settings.Version < 100; // < 1.00 → beim ersten Update 1.00 Migrationen verarbeiten
+        var needsMigration = settings.Version < PluginLog.ReleaseVersion; // < 1.00 → beim ersten Update 1.00 Migrationen verarbeiten
 
         await InstallLocaleResources.UpdateAsync(needsMigration);
         
         if (needsMigration)
         {
             // nach Abschluss Version in Settings hochziehen
-            settings.Version = 100;
+            settings.Version = PluginLog.ReleaseVersion;
             await settingsService.SaveSettingAsync(settings, x => x.Version);
             await settingsService.ClearCacheAsync();
         }

@@ -97,10 +97,10 @@ public class ITRechtKanzleiLegalTextsSettingsController : BaseAdminController
 
         //save settings
         settings.Enabled = model.Enabled;
-        settings.TermsTopicId = Math.Max(-1, model.TermsTopicId);
-        settings.PrivacyTopicId = Math.Max(-1, model.PrivacyTopicId);
-        settings.WithdrawalTopicId = Math.Max(-1, model.WithdrawalTopicId);
-        settings.ImprintTopicId = Math.Max(-1, model.ImprintTopicId);
+        settings.TermsTopicId = NormalizeTopicId(model.TermsTopicId);
+        settings.PrivacyTopicId = NormalizeTopicId(model.PrivacyTopicId);
+        settings.WithdrawalTopicId = NormalizeTopicId(model.WithdrawalTopicId);
+        settings.ImprintTopicId = NormalizeTopicId(model.ImprintTopicId);
         settings.UpdateTopicTitle = model.UpdateTopicTitle;
         settings.PublishTopic = model.PublishTopic;
         settings.AllowedCountries = string.Join(";", LegalTextsApiService.ParseCountries(model.AllowedCountries));
@@ -305,7 +305,7 @@ public class ITRechtKanzleiLegalTextsSettingsController : BaseAdminController
 
     private static int NormalizeTopicId(int topicId)
     {
-        return Math.Max(-1, topicId);
+        return Math.Max(ITRechtKanzleiLegalTextsDefaults.TopicDoNotImport, topicId);
     }
 
     private async Task ShowLicenseErrorIfNeededAsync()

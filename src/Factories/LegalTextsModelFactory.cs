@@ -151,7 +151,7 @@ public class LegalTextsModelFactory : ILegalTextsModelFactory
             StoreUrl = await _testDataPlugin.GetStoreUrlAsync(),
             TrialPeriodEnd = _testDataPlugin.GetTrialPeriodEnd(),
             TestAction = ITRechtKanzleiLegalTextsDefaults.TEST_ACTION_CHECK_CREDENTIALS,
-            TestTypeId = 20
+            TestTypeId = (int)LegalTextType.Terms
         };
 
         var topicMissingText = await GetResourceAsync("Configure.TopicMissing");
@@ -159,12 +159,12 @@ public class LegalTextsModelFactory : ILegalTextsModelFactory
         var selectAllTopicsText = await GetResourceAsync("Configure.SelectAllTopics");
         model.AvailableTopics.Add(new SelectListItem(
             selectAllTopicsText,
-            0.ToString(CultureInfo.InvariantCulture)));
+            ITRechtKanzleiLegalTextsDefaults.TopicCreateNew.ToString(CultureInfo.InvariantCulture)));
 
         var noTopicSelectedText = await GetResourceAsync("Configure.NoTopicSelected");
         model.AvailableTopics.Add(new SelectListItem(
             noTopicSelectedText,
-            (-1).ToString(CultureInfo.InvariantCulture)));
+            ITRechtKanzleiLegalTextsDefaults.TopicDoNotImport.ToString(CultureInfo.InvariantCulture)));
 
         var topics = await _topicService.GetAllTopicsAsync(storeScope, true, showHidden: true);
         foreach (var topic in topics.OrderBy(topic => topic.SystemName).ThenBy(topic => topic.Id))

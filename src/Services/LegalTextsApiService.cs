@@ -274,7 +274,7 @@ namespace MelveVo.Plugin.Misc.ITRechtKanzleiLegalTexts.Services
             logItem.DurationMs = (int)Math.Min(int.MaxValue, stopwatch.ElapsedMilliseconds);
             if (writeLog)
             {
-                await WriteLogAsync(logItem, xml, responseXml, settings?.showDebugInfo ?? false, importResult, authenticated ? 20000 : 2000).ConfigureAwait(false);
+                await WriteLogAsync(logItem, xml, responseXml, settings?.showDebugInfo ?? false, importResult, authenticated ? ITRechtKanzleiLegalTextsDefaults.MaxLogRequestChars : ITRechtKanzleiLegalTextsDefaults.MaxUnauthenticatedLogRequestChars).ConfigureAwait(false);
             }
 
             return responseXml;
@@ -360,7 +360,7 @@ namespace MelveVo.Plugin.Misc.ITRechtKanzleiLegalTexts.Services
                 Result = LegalTextLogResult.Error,
                 ErrorCode = (int)errorCode,
                 Message = message
-            }, string.Empty, responseXml, settings.showDebugInfo, null, 2000).ConfigureAwait(false);
+            }, string.Empty, responseXml, settings.showDebugInfo, null, ITRechtKanzleiLegalTextsDefaults.MaxUnauthenticatedLogRequestChars).ConfigureAwait(false);
             return responseXml;
         }
 

@@ -40,7 +40,7 @@ public class LegalTextsRateLimiter
         Cleanup(_requestWindows, window);
 
         // Count the request against the one-minute window of the IP
-        return AddAttempt(_requestWindows, NormalizeIp(ipAddress), window) <= 60;
+        return AddAttempt(_requestWindows, NormalizeIp(ipAddress), window) <= ITRechtKanzleiLegalTextsDefaults.RequestsPerMinutePerIp;
     }
 
     /// <summary>Tells whether the IP has been temporarily locked out after repeated authentication failures.</summary>
@@ -48,7 +48,7 @@ public class LegalTextsRateLimiter
     /// <returns><c>true</c> once the IP reached the 10-failures-per-10-minutes threshold.</returns>
     public bool IsAuthenticationBlocked(string ipAddress)
     {
-        return GetCount(_failureWindows, NormalizeIp(ipAddress), TimeSpan.FromMinutes(10)) >= 10;
+        return GetCount(_failureWindows, NormalizeIp(ipAddress), TimeSpan.FromMinutes(10)) >= ITRechtKanzleiLegalTextsDefaults.FailedAuthPerTenMinutesPerIp;
     }
 
     /// <summary>Records one failed TOKEN authentication against the authentication lockout of the IP.</summary>
