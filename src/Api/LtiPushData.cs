@@ -132,13 +132,13 @@ namespace MelveVo.Plugin.Misc.ITRechtKanzleiLegalTexts.Api
             if (value == null)
             {
                 throw new LtiException(errorCode, string.Format(CultureInfo.InvariantCulture,
-                    "{0} is not set.", elementName));
+                    LtiMessages.ElementNotSet, elementName));
             }
 
             if (string.IsNullOrWhiteSpace(value))
             {
                 throw new LtiException(errorCode, string.Format(CultureInfo.InvariantCulture,
-                    "{0} may not be empty.", elementName));
+                    LtiMessages.ElementEmpty, elementName));
             }
         }
 
@@ -151,7 +151,7 @@ namespace MelveVo.Plugin.Misc.ITRechtKanzleiLegalTexts.Api
             if (Array.IndexOf(AllowedTypes, NormalizedType) < 0)
             {
                 throw new LtiException(LtiErrorCode.InvalidDocumentType,
-                    $"{LtiDefaults.RechtstextType} contains an invalid value.");
+                    string.Format(CultureInfo.InvariantCulture, LtiMessages.ElementInvalid, LtiDefaults.RechtstextType));
             }
 
             ValidateElement(LtiDefaults.RechtstextTitle, Title, LtiErrorCode.InvalidDocumentTitle);

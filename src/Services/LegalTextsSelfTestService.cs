@@ -121,7 +121,7 @@ public class LegalTextsSelfTestService
             requestBody = LtiSampleXml.BuildSimple(apiToken, action, storeId);
         }
 
-        var (statusCode, body, redirectUrl, error) = await _httpClient.PostXmlAsync(endpoint, requestBody, 15);
+        var (statusCode, body, redirectUrl, error) = await _httpClient.PostXmlAsync(endpoint, requestBody, ITRechtKanzleiLegalTextsDefaults.SelfTestTimeoutSeconds);
 
         // A failed transport is reported without a body as result
         if (!string.IsNullOrEmpty(error))
@@ -135,11 +135,11 @@ public class LegalTextsSelfTestService
         {
             // The endpoint's XML answer supplies status, code and message
             var root = XDocument.Parse(body ?? string.Empty).Root;
-            var status = root?.Element("status")?.Value;
-            var code = int.TryParse(root?.Element("error")?.Value, out var parsedCode) ? parsedCode : 0;
-            var message = root?.Element("error_message")?.Value ?? root?.Element("message")?.Value ?? string.Empty;
+            var status = root?.Element(LtiDefaults.Status)?.Value;
+            var code = int.TryParse(root?.Element(LtiDefaults.Error)?.Value, out var parsedCode) ? parsedCode : 0;
+            var message = root?.Element(LtiDefaults.ErrorMessage)?.Value ?? root?.Element("message")?.Value ?? string.Empty;
 
-            return (status == "success", code, message, body);
+            return (status == LtiDefaults.StatusSuccess, code, message, body);
         }
         catch
         {
