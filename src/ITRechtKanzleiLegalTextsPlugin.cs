@@ -81,7 +81,7 @@ public class ITRechtKanzleiLegalTextsPlugin : BasePlugin, IMiscPlugin, IWidgetPl
 
     public override string GetConfigurationPageUrl()
     {
-        return $"{_webHelper.GetStoreLocation()}{MelveVo.Plugin.Misc.ITRechtKanzleiLegalTexts.Domain.RouteNames.Configure.RoutePattern}";
+        return $"{_webHelper.GetStoreLocation()}{RouteNames.Configure.RoutePattern}";
     }
 
     #region IWidgetPlugin Methods

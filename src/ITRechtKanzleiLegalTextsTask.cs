@@ -31,7 +31,7 @@ namespace MelveVo.Plugin.Misc.ITRechtKanzleiLegalTexts
         /// <summary>
         /// Executes maintenance: deletes old log rows and trims older versions of stored legal texts
         /// </summary>
-        public async System.Threading.Tasks.Task ExecuteAsync()
+        public async Task ExecuteAsync()
         {
             try
             {

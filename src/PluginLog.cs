@@ -1,4 +1,5 @@
 using System;
+using MelveVo.Plugin.Misc.ITRechtKanzleiLegalTexts.Domain;
 
 namespace MelveVo.Plugin.Misc.ITRechtKanzleiLegalTexts;
 
@@ -12,24 +13,24 @@ public static class PluginLog
     /// <summary>
     /// Gets the system name of the plugin
     /// </summary>
-    public static string SystemName => MelveVo.Plugin.Misc.ITRechtKanzleiLegalTexts.Domain.Constants.PluginSystemName;
+    public static string SystemName => Constants.PluginSystemName;
 
     /// <summary>
     /// Gets the support system name of the plugin
     /// </summary>
-    public static string SupportSystemName => MelveVo.Plugin.Misc.ITRechtKanzleiLegalTexts.Domain.Constants.PluginSupportSystemName;
+    public static string SupportSystemName => Constants.PluginSupportSystemName;
 
     /// <summary>
     /// Gets the support-all system name of the plugin
     /// </summary>
-    public static string SupportAllSystemName => MelveVo.Plugin.Misc.ITRechtKanzleiLegalTexts.Domain.Constants.PluginSupportAllSystemName;
+    public static string SupportAllSystemName => Constants.PluginSupportAllSystemName;
 
     /// <summary>
     /// Gets the translator system name of the plugin
     /// </summary>
-    public static string TranslatorSystemName => MelveVo.Plugin.Misc.ITRechtKanzleiLegalTexts.Domain.Constants.PluginSupportTranslator;
+    public static string TranslatorSystemName => Constants.PluginSupportTranslator;
 
-    public static string Folder => MelveVo.Plugin.Misc.ITRechtKanzleiLegalTexts.Domain.Constants.PluginFolder;
+    public static string Folder => Constants.PluginFolder;
 
     /// <summary>
     /// Gets the release date of the plugin for its nopCommerce version

@@ -274,7 +274,7 @@ public class LegalTextsModelFactory : ILegalTextsModelFactory
                         : null,
                     HasPdf = text.PdfDownloadId > 0,
                     PdfInfo = text.PdfDownloadId > 0
-                        ? $"{text.PdfFileName} ({(decimal)text.PdfSize / 1024M:N0} KB)"
+                        ? $"{text.PdfFileName} ({text.PdfSize / 1024M:N0} KB)"
                         : null,
                     UpdatedOn = await _dateTimeHelper.ConvertToUserTimeAsync(text.UpdatedOnUtc, DateTimeKind.Utc),
                     LastPushOn = await _dateTimeHelper.ConvertToUserTimeAsync(text.LastPushOnUtc, DateTimeKind.Utc)

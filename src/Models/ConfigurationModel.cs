@@ -171,7 +171,7 @@ public record ConfigurationModel : BaseNopModel
     public LicenseStatus LicenseStatus { get; set; }
 
     /// <summary>End of the trial period, if any.</summary>
-    public string? TrialPeriodEnd { get; set; }
+    public string TrialPeriodEnd { get; set; }
 
     /// <summary>Default constructor required for model binding and initialization of list properties.</summary>
     public ConfigurationModel()
